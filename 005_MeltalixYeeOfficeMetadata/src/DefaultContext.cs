@@ -1,4 +1,5 @@
 using Meltalix.YeeOffice.Context;
+using Meltalix.YeeOffice.Identity;
 using Meltalix.YeeOffice.Metadata.Services;
 
 namespace Meltalix.YeeOffice.Metadata
@@ -17,5 +18,13 @@ namespace Meltalix.YeeOffice.Metadata
         }
 
         #endregion
+
+        /// <summary>
+        /// The tenant service over this context's database list.
+        /// </summary>
+        public static TenantService GetTenantService(this IAppContext appContext)
+        {
+            return new TenantService(appContext.TenantDBList);
+        }
     }
 }

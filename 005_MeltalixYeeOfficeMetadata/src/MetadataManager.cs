@@ -5,7 +5,6 @@ using Meltalix.YeeOffice.Context;
 using Meltalix.YeeOffice.Metadata.CacheConstants;
 using Meltalix.YeeOffice.Metadata.Dal;
 using Meltalix.YeeOffice.Metadata.Entity;
-using Meltalix.YeeOffice.Utility;
 using System;
 using System.Collections.Generic;
 using System.Linq;

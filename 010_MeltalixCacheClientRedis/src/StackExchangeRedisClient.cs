@@ -33,6 +33,18 @@ namespace Meltalix.Cache.ClientRedis
         public IDatabase Client { get { return Connection.GetDatabase();} }
 
 
+        /// <summary>
+        /// Used by CacheClientFactory: the connection configuration comes from app setting
+        /// "RedisClient.ConnectionConfiguration" when the factory reads app settings, else from the
+        /// config center as in the parameterless constructor.
+        /// </summary>
+        public StackExchangeRedisClient(bool loadConfigFromAppSetting)
+            : this(loadConfigFromAppSetting
+                  ? System.Configuration.ConfigurationManager.AppSettings[CONFIG_GROUP + "." + CONFIG_KEY_ConnectionConfiguration]
+                  : ConfigClient.ConfigClient.Instance.GetValue(CONFIG_GROUP, CONFIG_KEY_ConnectionConfiguration))
+        {
+        }
+
         private IServer _server;
         private object _serverLock = new object();
         public StackExchangeRedisClient(string configuration)
@@ -242,34 +254,64 @@ namespace Meltalix.Cache.ClientRedis
                 lazyConnection.Value.Dispose();
             }
         }
+        /// <summary>
+        /// Seeds a missing counter with defaultValue, else adds delta (a decrement stops at 0);
+        /// a given expiry is set on the counter in the same step.
+        /// </summary>
+        private const string CounterScript = @"
+if redis.call('EXISTS', KEYS[1]) == 0 then
+    redis.call('SET', KEYS[1], ARGV[1])
+else
+    local v = redis.call('INCRBY', KEYS[1], ARGV[2])
+    if v < 0 then redis.call('SET', KEYS[1], 0, 'KEEPTTL') end
+end
+if tonumber(ARGV[3]) > 0 then redis.call('PEXPIRE', KEYS[1], ARGV[3]) end
+return redis.call('GET', KEYS[1])";
+
+        private ulong Count(string key, ulong defaultValue, long delta, TimeSpan validFor)
+        {
+            var result = Client.ScriptEvaluate(CounterScript, new RedisKey[] { key },
+                new RedisValue[] { defaultValue, delta, (long)validFor.TotalMilliseconds });
+            return ulong.Parse((string)result);
+        }
+
+        private static TimeSpan Until(DateTime expiresAt)
+        {
+            if (expiresAt <= DateTime.Now)
+            {
+                throw new ArgumentException("expiresAt must after submit time");
+            }
+            return expiresAt - DateTime.Now;
+        }
+
         public ulong Increment(string key, ulong defaultValue, ulong delta)
         {
-            throw new NotSupportedException();
+            return Count(key, defaultValue, (long)delta, TimeSpan.Zero);
         }
 
         public ulong Increment(string key, ulong defaultValue, ulong delta, DateTime expiresAt)
         {
-            throw new NotSupportedException();
+            return Count(key, defaultValue, (long)delta, Until(expiresAt));
         }
 
         public ulong Increment(string key, ulong defaultValue, ulong delta, TimeSpan validFor)
         {
-            throw new NotSupportedException();
+            return Count(key, defaultValue, (long)delta, validFor);
         }
 
         public ulong Decrement(string key, ulong defaultValue, ulong delta)
         {
-            throw new NotSupportedException();
+            return Count(key, defaultValue, -(long)delta, TimeSpan.Zero);
         }
 
         public ulong Decrement(string key, ulong defaultValue, ulong delta, DateTime expiresAt)
         {
-            throw new NotSupportedException();
+            return Count(key, defaultValue, -(long)delta, Until(expiresAt));
         }
 
         public ulong Decrement(string key, ulong defaultValue, ulong delta, TimeSpan validFor)
         {
-            throw new NotSupportedException();
+            return Count(key, defaultValue, -(long)delta, validFor);
         }
     }
 }

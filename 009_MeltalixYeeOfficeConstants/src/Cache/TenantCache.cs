@@ -38,9 +38,7 @@ namespace Meltalix.YeeOffice.Constants.Cache
         }
         public static string CacheKey_GetUserListByStatus(long tenantID, int status)
         {
-            // Shares the "TenantUserGroupInfo" type with the user group lookup, so a status value
-            // equal to a group ID produces the same key.
-            return CacheKey_Tenant(status, "TenantUserGroupInfo", tenantID);
+            return CacheKey_Tenant(status, "TenantUserListByStatus", tenantID);
         }
         public static string CacheKey_HasModuleAuthority(long userID, long tenantID)
         {
