@@ -12,7 +12,11 @@ namespace Meltalix.Core.Job
         Completing = 3,
         Completed = 4,
         Failed = 5,
-        Suspend = 6
+        Suspend = 6,
+        /// <summary>
+        /// A failed run whose retry has been queued.
+        /// </summary>
+        Retried = 7
     }
 
     /// <summary>
