@@ -81,3 +81,113 @@ namespace Backend.Tests
         }
     }
 }
+
+namespace Backend.Tests
+{
+    using System.Net;
+    using System.Net.Sockets;
+    using Stubs.SocketServer;
+
+    public class RemoteSocketClientTests
+    {
+        private static int FreePort()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        private static SocketRequest Echo(string text)
+        {
+            var request = new SocketRequest { Method = "Echo", TranID = text };
+            request.SetData(text);
+            return request;
+        }
+
+        [Fact]
+        public void SimpleClientSendsOneRequestOverTcpOrReportsTheHostUnreachable()
+        {
+            var server = new SocketServerHost(0, typeof(EchoService).AssemblyQualifiedName);
+            server.Start();
+            try
+            {
+                var response = new SimpleSocketClient(new SocketClientSettings("127.0.0.1", server.Port)).Request(Echo("over tcp"));
+                Assert.Equal("over tcp", response.ParseData<string>());
+            }
+            finally
+            {
+                server.Stop();
+            }
+
+            var unreachable = new SimpleSocketClient(new SocketClientSettings("127.0.0.1", FreePort())).Request(Echo("x"));
+            Assert.Equal((int)SocketResponseStatusEnum.HostUnreachable, unreachable.Status);
+        }
+
+        [Fact]
+        public void RemoteClientMakesTheFourCallsAndReachesAServerStartedLater()
+        {
+            int port = FreePort();
+            var client = new RemoteSocketClient(new SocketClientSettings("127.0.0.1", port));
+            var completed = new ManualResetEventSlim();
+            SocketResponse fired = null;
+            client.RequestCompleted += (s, e) => { fired = e.Response; completed.Set(); };
+
+            Assert.Equal((int)SocketResponseStatusEnum.HostUnreachable, client.RequestSync(Echo("early")).Status);
+
+            var server = new SocketServerHost(port, typeof(EchoService).AssemblyQualifiedName);
+            server.Start();
+            try
+            {
+                Assert.Equal("sync", client.RequestSync(Echo("sync")).ParseData<string>());
+                Assert.Equal("async", client.RequestAsync(Echo("async")).Result.ParseData<string>());
+                Assert.Equal("typed", client.RequestAsync<string>(Echo("typed")).Result.Data);
+
+                completed.Reset();
+                client.Request(Echo("fire"));
+                Assert.True(completed.Wait(5000));
+                Assert.Equal("fire", fired.ParseData<string>());
+                Assert.Equal("Echo", fired.Method);
+                Assert.Equal("fire", fired.TranID);
+                Assert.True(client.RequestSync(new SocketRequest { Method = "_HealthCheck" }).IsSuccess);
+            }
+            finally
+            {
+                server.Stop();
+            }
+        }
+
+        [Fact]
+        public void RenewConfigPointsTheClientAtAnotherServer()
+        {
+            var first = new SocketServerHost(0, typeof(EchoService).AssemblyQualifiedName);
+            first.Start();
+            var client = new RemoteSocketClient(new SocketClientSettings("127.0.0.1", first.Port));
+            Assert.True(client.RequestSync(Echo("a")).IsSuccess);
+            first.Stop();
+
+            var second = new SocketServerHost(0, typeof(EchoService).AssemblyQualifiedName);
+            second.Start();
+            try
+            {
+                client.RenewConfig(new SocketClientSettings("127.0.0.1", second.Port));
+                Assert.Equal("b", client.RequestSync(Echo("b")).ParseData<string>());
+            }
+            finally
+            {
+                second.Stop();
+            }
+        }
+
+        [Fact]
+        public void SectionListsTheSocketServersOfAppConfig()
+        {
+            var server = ServiceCenterClientSection.Instance.SocketServers.Get("ConfigServer");
+            Assert.Equal("127.0.0.1", server.Address);
+            Assert.Equal(4, server.ReceivePrefixLength);
+            Assert.Equal("Stubs.ConfigCenter.ConfigCenterService, ConfigCenter", server.LocalClass);
+            Assert.Null(ServiceCenterClientSection.Instance.SocketServers.Get("Missing"));
+        }
+    }
+}
