@@ -52,7 +52,6 @@ namespace Backend.Tests
             {
                 first.Stop();
                 second.Stop();
-                ConfigClient.Instance.RemoveConfig("SocketClient", "EchoRemote");
             }
         }
     }
