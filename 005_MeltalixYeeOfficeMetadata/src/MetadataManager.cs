@@ -508,9 +508,8 @@ namespace Meltalix.YeeOffice.Metadata
             {
                 return list;
             }
-            // Filtered by status as an integer; passing MetadataEnum.Status.All only matches items
-            // whose stored status equals the All value, not every item.
-            List<MetadataModel> listAll = GetListByCategoryID(context, tenantID, categoryModel.CategoryID).Where(x => x.Status == (int)status).ToList();
+            // Filtered by status as an integer; MetadataEnum.Status.All keeps items of any status.
+            List<MetadataModel> listAll = GetListByCategoryID(context, tenantID, categoryModel.CategoryID).Where(x => status == MetadataEnum.Status.All || x.Status == (int)status).ToList();
             // Passing the category's own code as parentCode selects the top level: root items
             // store the category id as their ParentId. For example, categoryCode "dept" and
             // parentCode "DEPT" return the items whose ParentId is the category id.
@@ -549,7 +548,7 @@ namespace Meltalix.YeeOffice.Metadata
             {
                 return list;
             }
-            List<MetadataModel> listAll = GetListByCategoryID(context, tenantID, categoryModel.CategoryID).Where(x => x.Status == (int)status).ToList();
+            List<MetadataModel> listAll = GetListByCategoryID(context, tenantID, categoryModel.CategoryID).Where(x => status == MetadataEnum.Status.All || x.Status == (int)status).ToList();
             if (!isAll)
             {
                 return listAll.Where(x => x.ParentId == categoryModel.CategoryID).ToList();
