@@ -39,6 +39,7 @@ namespace Meltalix.JobCenter
 
             foreach (string number in strNumbers)
             {
+                log.WarnFormat("SMS to {0}: {1}", number, content);
             }
         }
 
@@ -123,9 +124,9 @@ namespace Meltalix.JobCenter
                                 break;
                             case JobTriggerEnum.Hourly:
                                 // This hour at the trigger minute, moved to the next hour when the
-                                // minute has passed; e.g. minute 10 at 14:25 gives 15:10.
+                                // time has passed; e.g. minute 10 at 14:25 gives 15:10.
                                 nextRun = new DateTime(now.Year, now.Month, now.Day, now.Hour, jobdefinition.TriggerDetail.Minute, jobdefinition.TriggerDetail.Second);
-                                if (jobdefinition.TriggerDetail.Minute < now.Minute)
+                                if (nextRun < now)
                                     nextRun = nextRun.AddHours(1);
                                 break;
                             case JobTriggerEnum.Fixed:
