@@ -104,7 +104,7 @@ namespace Backend.Tests
         {
             ChangeOnServer("Flowcraft", "WorkFlowAppKey", "Changed");
             Client.UpdateCache("Flowcraft");
-            for (int i = 0; i < 50 && Client.GetValue("Flowcraft", "WorkFlowAppKey") != "Flowcraft"; i++)
+            for (int i = 0; i < 50 && Client.GetConfig("Flowcraft", "WorkFlowAppKey").Value != "Flowcraft"; i++)
             {
                 Thread.Sleep(100);
             }
