@@ -32,19 +32,23 @@ namespace Backend.Tests
             return logs.GetEvents().Select(e => e.RenderedMessage).Where(m => m.StartsWith("SMS to ")).ToArray();
         }
 
-        private static DataTable Sql(string text)
+        private static DataTable Sql(string text, params object[] args)
         {
             using (var adapter = new MySqlDataAdapter(text, Common.GetDBWrite()))
             {
+                for (int i = 0; i < args.Length; i++)
+                {
+                    adapter.SelectCommand.Parameters.AddWithValue("@p" + i, args[i]);
+                }
                 var table = new DataTable();
                 adapter.Fill(table);
                 return table;
             }
         }
 
-        private static int Int(string text)
+        private static int Int(string text, params object[] args)
         {
-            return Convert.ToInt32(Sql(text).Rows[0][0]);
+            return Convert.ToInt32(Sql(text, args).Rows[0][0]);
         }
 
         private static void Clear()
@@ -54,7 +58,7 @@ namespace Backend.Tests
 
         private static DataRow Def(string name)
         {
-            return Sql("SELECT * FROM JobDefinition WHERE Name = '" + name + "'").Rows[0];
+            return Sql("SELECT * FROM JobDefinition WHERE Name = @p0", name).Rows[0];
         }
 
         private static string[] Queued()
@@ -181,7 +185,7 @@ namespace Backend.Tests
             Assert.Equal(new object[] { 0, 1, first, 3, "p1" }, new object[] { Convert.ToInt32(retry["Status"]), Convert.ToInt32(retry["RetrySeq"]), Convert.ToUInt64(retry["RetryRef"]), Convert.ToInt32(retry["Steps"]), retry["Param"] });
 
             // The retry fails too: it is alerted once and, with no retries left, not queued again.
-            Sql("UPDATE JobLog SET Status = 5 WHERE id = " + retry["id"]);
+            Sql("UPDATE JobLog SET Status = 5 WHERE id = @p0", retry["id"]);
             new JobDispatcher().Execute();
             new JobDispatcher().Execute();
             WaitFor(() => Int("SELECT COUNT(*) FROM JobLog WHERE Notified = 1") == 3);
@@ -215,11 +219,11 @@ namespace Backend.Tests
             Assert.True(Call("StartJob", job).IsSuccess);
             Assert.Equal(101, Call("StartJob", job).Status);
             Assert.True(Call("UpdateProgress", new JobModel { Id = job.Id, Steps = 2, Progress = 50, Message = "half" }).IsSuccess);
-            Assert.Equal(50, Int("SELECT Progress FROM JobLog WHERE id = " + job.Id));
+            Assert.Equal(50, Int("SELECT Progress FROM JobLog WHERE id = @p0", job.Id));
             var done = new JobModel { Id = job.Id, Status = (int)JobStatusEnum.Completed, Steps = 3, Message = "done" };
             Assert.True(Call("CompleteJob", done).IsSuccess);
             Assert.Equal(102, Call("CompleteJob", done).Status);
-            var row = Sql("SELECT Status, Steps, Message, `End` FROM JobLog WHERE id = " + job.Id).Rows[0];
+            var row = Sql("SELECT Status, Steps, Message, `End` FROM JobLog WHERE id = @p0", job.Id).Rows[0];
             Assert.Equal(new object[] { 4, 3, "done" }, new object[] { Convert.ToInt32(row[0]), Convert.ToInt32(row[1]), row[2] });
             Assert.NotEqual(DBNull.Value, row[3]);
 
