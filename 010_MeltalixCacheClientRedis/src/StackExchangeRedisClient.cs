@@ -211,15 +211,7 @@ namespace Meltalix.Cache.ClientRedis
 
         public bool Store(StoreMode mode, string key, string value, DateTime expiresAt)
         {
-            // Compared against local time, so expiresAt must be a local DateTime; a value already
-            // in the past is rejected instead of producing a zero or negative expiry.
-            if (expiresAt <= DateTime.Now)
-            {
-                throw new ArgumentException("expiresAt must after submit time");
-            }
-            // DateTime.Now is read twice, so the span is slightly shorter than the gap at the
-            // check; expiring 10 seconds ahead gives just under 10 seconds.
-            return Store(mode, key, value, expiresAt - DateTime.Now);
+            return Store(mode, key, value, Until(expiresAt));
 
         }
 
@@ -277,10 +269,14 @@ return redis.call('GET', KEYS[1])";
 
         private static TimeSpan Until(DateTime expiresAt)
         {
+            // Compared against local time, so expiresAt must be a local DateTime; a value already
+            // in the past is rejected instead of producing a zero or negative expiry.
             if (expiresAt <= DateTime.Now)
             {
                 throw new ArgumentException("expiresAt must after submit time");
             }
+            // DateTime.Now is read twice, so the span is slightly shorter than the gap at the
+            // check; expiring 10 seconds ahead gives just under 10 seconds.
             return expiresAt - DateTime.Now;
         }
 
