@@ -2,8 +2,10 @@ using Meltalix.Core.DataAccess;
 using Meltalix.YeeOffice.CommonDal.Entity.Core;
 using Meltalix.YeeOffice.Constants.ConfigServer;
 using MySql.Data.MySqlClient;
+using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 
 namespace Meltalix.YeeOffice.CommonDal.Dal
 {
@@ -27,94 +29,64 @@ namespace Meltalix.YeeOffice.CommonDal.Dal
         /// </summary>
         public static TenantInfo GetTenantInfo(long tenantID)
         {
-            DataRowCollection rows = GetTenantRows("SELECT TenantID, TenantName FROM Tenant WHERE TenantID = @TenantID", tenantID);
-            if (rows.Count == 0)
+            return GetTenantRows("SELECT TenantID, TenantName FROM Tenant WHERE TenantID = @TenantID", tenantID, row => new TenantInfo()
             {
-                return null;
-            }
-            return new TenantInfo()
-            {
-                TenantID = GetLong(rows[0], "TenantID"),
-                TenantName = GetString(rows[0], "TenantName")
-            };
+                TenantID = GetLong(row, "TenantID"),
+                TenantName = GetString(row, "TenantName")
+            }).FirstOrDefault();
         }
 
         public static List<TenantDBInfo> GetTenantDBInfo(long tenantID)
         {
-            List<TenantDBInfo> list = new List<TenantDBInfo>();
-            foreach (DataRow row in GetTenantRows("SELECT TenantID, DBName, AppKey, ReadDBConn, WriteDBConn FROM TenantDB WHERE TenantID = @TenantID", tenantID))
+            return GetTenantRows("SELECT TenantID, DBName, AppKey, ReadDBConn, WriteDBConn FROM TenantDB WHERE TenantID = @TenantID", tenantID, row => new TenantDBInfo()
             {
-                list.Add(new TenantDBInfo()
-                {
-                    TenantID = GetLong(row, "TenantID"),
-                    DBName = GetString(row, "DBName"),
-                    AppKey = GetString(row, "AppKey"),
-                    ReadDBConn = GetString(row, "ReadDBConn"),
-                    WriteDBConn = GetString(row, "WriteDBConn")
-                });
-            }
-            return list;
+                TenantID = GetLong(row, "TenantID"),
+                DBName = GetString(row, "DBName"),
+                AppKey = GetString(row, "AppKey"),
+                ReadDBConn = GetString(row, "ReadDBConn"),
+                WriteDBConn = GetString(row, "WriteDBConn")
+            });
         }
 
         public static List<TenantAppInfo> GetTenantAppInfo(long tenantID)
         {
-            List<TenantAppInfo> list = new List<TenantAppInfo>();
-            foreach (DataRow row in GetTenantRows("SELECT TenantID, AppID, AppKey, AppName FROM TenantApp WHERE TenantID = @TenantID", tenantID))
+            return GetTenantRows("SELECT TenantID, AppID, AppKey, AppName FROM TenantApp WHERE TenantID = @TenantID", tenantID, row => new TenantAppInfo()
             {
-                list.Add(new TenantAppInfo()
-                {
-                    TenantID = GetLong(row, "TenantID"),
-                    AppID = GetLong(row, "AppID"),
-                    AppKey = GetString(row, "AppKey"),
-                    AppName = GetString(row, "AppName")
-                });
-            }
-            return list;
+                TenantID = GetLong(row, "TenantID"),
+                AppID = GetLong(row, "AppID"),
+                AppKey = GetString(row, "AppKey"),
+                AppName = GetString(row, "AppName")
+            });
         }
 
         public static List<TenantAppInstallInfo> GetTenantAppInstallInfo(long tenantID)
         {
-            List<TenantAppInstallInfo> list = new List<TenantAppInstallInfo>();
-            foreach (DataRow row in GetTenantRows("SELECT TenantID, AppID, AppKey, Installed FROM TenantAppInstall WHERE TenantID = @TenantID", tenantID))
+            return GetTenantRows("SELECT TenantID, AppID, AppKey, Installed FROM TenantAppInstall WHERE TenantID = @TenantID", tenantID, row => new TenantAppInstallInfo()
             {
-                list.Add(new TenantAppInstallInfo()
-                {
-                    TenantID = GetLong(row, "TenantID"),
-                    AppID = GetLong(row, "AppID"),
-                    AppKey = GetString(row, "AppKey"),
-                    Installed = GetDateTime(row, "Installed")
-                });
-            }
-            return list;
+                TenantID = GetLong(row, "TenantID"),
+                AppID = GetLong(row, "AppID"),
+                AppKey = GetString(row, "AppKey"),
+                Installed = GetDateTime(row, "Installed")
+            });
         }
 
         public static List<TenantAPIMapping> GetTenantApiInfo(long tenantID)
         {
-            List<TenantAPIMapping> list = new List<TenantAPIMapping>();
-            foreach (DataRow row in GetTenantRows("SELECT TenantID, AppKey, ApiUrl FROM TenantAPIMapping WHERE TenantID = @TenantID", tenantID))
+            return GetTenantRows("SELECT TenantID, AppKey, ApiUrl FROM TenantAPIMapping WHERE TenantID = @TenantID", tenantID, row => new TenantAPIMapping()
             {
-                list.Add(new TenantAPIMapping()
-                {
-                    TenantID = GetLong(row, "TenantID"),
-                    AppKey = GetString(row, "AppKey"),
-                    ApiUrl = GetString(row, "ApiUrl")
-                });
-            }
-            return list;
+                TenantID = GetLong(row, "TenantID"),
+                AppKey = GetString(row, "AppKey"),
+                ApiUrl = GetString(row, "ApiUrl")
+            });
         }
 
         public static List<TenantDomainInfo> GetTenantDomainInfo(long tenantID)
         {
-            List<TenantDomainInfo> list = new List<TenantDomainInfo>();
-            foreach (DataRow row in GetTenantRows("SELECT TenantID, Domain FROM TenantDomain WHERE TenantID = @TenantID", tenantID))
+            return GetTenantRows("SELECT TenantID, Domain FROM TenantDomain WHERE TenantID = @TenantID", tenantID, row => new TenantDomainInfo()
             {
-                list.Add(new TenantDomainInfo()
-                {
-                    TenantID = GetLong(row, "TenantID"),
-                    Domain = GetString(row, "Domain")
-                });
-            }
-            return list;
+                TenantID = GetLong(row, "TenantID"),
+                Domain = GetString(row, "Domain")
+            });
         }
 
         /// <summary>
@@ -122,23 +94,21 @@ namespace Meltalix.YeeOffice.CommonDal.Dal
         /// </summary>
         public static TenantSPAdminInfo GetTenantAdminInfo(long tenantID)
         {
-            DataRowCollection rows = GetTenantRows("SELECT TenantID, AccountID, LoginName FROM TenantSPAdmin WHERE TenantID = @TenantID", tenantID);
-            if (rows.Count == 0)
+            return GetTenantRows("SELECT TenantID, AccountID, LoginName FROM TenantSPAdmin WHERE TenantID = @TenantID", tenantID, row => new TenantSPAdminInfo()
             {
-                return null;
-            }
-            return new TenantSPAdminInfo()
-            {
-                TenantID = GetLong(rows[0], "TenantID"),
-                AccountID = GetLong(rows[0], "AccountID"),
-                LoginName = GetString(rows[0], "LoginName")
-            };
+                TenantID = GetLong(row, "TenantID"),
+                AccountID = GetLong(row, "AccountID"),
+                LoginName = GetString(row, "LoginName")
+            }).FirstOrDefault();
         }
 
-        private static DataRowCollection GetTenantRows(string sql, long tenantID)
+        /// <summary>
+        /// Runs the query for one tenant on the read connection and maps each row.
+        /// </summary>
+        private static List<T> GetTenantRows<T>(string sql, long tenantID, Func<DataRow, T> map)
         {
             DataSet ds = MeltalixMySqlHelper.GetDataSet(GetReadConnection(), CommandType.Text, sql, new MySqlParameter("@TenantID", tenantID));
-            return ds.Tables[0].Rows;
+            return ds.Tables[0].Rows.Cast<DataRow>().Select(map).ToList();
         }
     }
 }

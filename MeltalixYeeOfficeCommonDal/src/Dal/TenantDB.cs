@@ -11,13 +11,11 @@ namespace Meltalix.YeeOffice.CommonDal.Dal
     public class TenantDB : DalBase
     {
         private MeltalixMySqlConnection _ReadConn;
-        private MeltalixMySqlConnection _WriteConn;
         private long _TenantID;
 
         private TenantDB(string readConn, string writeConn, long tenantID)
         {
             _ReadConn = MeltalixMySqlHelper.GetConnection(readConn);
-            _WriteConn = MeltalixMySqlHelper.GetConnection(writeConn);
             _TenantID = tenantID;
         }
 
