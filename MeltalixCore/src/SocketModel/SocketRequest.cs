@@ -1,30 +1,9 @@
 namespace Meltalix.Core.SocketModel
 {
     /// <summary>
-    /// One call to a socket service: the handler name, a transaction id and a JSON payload. Its
-    /// JSON text is what travels on the wire.
+    /// One call to a socket service.
     /// </summary>
-    public class SocketRequest
+    public class SocketRequest : SocketMessage
     {
-        public string TranID { get; set; }
-
-        public string Method { get; set; }
-
-        public string Data { get; set; }
-
-        public void SetData(object data)
-        {
-            Data = SerializationService.SerializationToJson(data);
-        }
-
-        public T ParseData<T>()
-        {
-            return string.IsNullOrEmpty(Data) ? default(T) : SerializationService.DeserializeJsonTo<T>(Data);
-        }
-
-        public override string ToString()
-        {
-            return SerializationService.SerializationToJson(this);
-        }
     }
 }

@@ -5,36 +5,15 @@ namespace Meltalix.Core.SocketModel
     /// <summary>
     /// The answer to a SocketRequest: Status 0 is success, Data is a JSON payload.
     /// </summary>
-    public class SocketResponse
+    public class SocketResponse : SocketMessage
     {
         public int Status { get; set; }
 
         public string Message { get; set; }
 
-        public string Data { get; set; }
-
-        public string Method { get; set; }
-
-        public string TranID { get; set; }
-
         public bool IsSuccess
         {
             get { return Status == (int)SocketResponseStatusEnum.Success; }
-        }
-
-        public void SetData(object data)
-        {
-            Data = SerializationService.SerializationToJson(data);
-        }
-
-        public T ParseData<T>()
-        {
-            return string.IsNullOrEmpty(Data) ? default(T) : SerializationService.DeserializeJsonTo<T>(Data);
-        }
-
-        public override string ToString()
-        {
-            return SerializationService.SerializationToJson(this);
         }
 
         public static SocketResponse SuccessResponse()
