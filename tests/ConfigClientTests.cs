@@ -104,11 +104,7 @@ namespace Backend.Tests
         {
             ChangeOnServer("Flowcraft", "WorkFlowAppKey", "Changed");
             Client.UpdateCache("Flowcraft");
-            for (int i = 0; i < 50 && Client.GetConfig("Flowcraft", "WorkFlowAppKey").Value != "Flowcraft"; i++)
-            {
-                Thread.Sleep(100);
-            }
-            Assert.Equal("Flowcraft", Client.GetConfig("Flowcraft", "WorkFlowAppKey").Value);
+            Assert.True(TestSupport.Eventually(() => Client.GetConfig("Flowcraft", "WorkFlowAppKey").Value == "Flowcraft"));
         }
     }
 }

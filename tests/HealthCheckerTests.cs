@@ -6,9 +6,9 @@ using Meltalix.Core.Job;
 using Meltalix.HealthChecker;
 using Meltalix.HealthChecker.Imps;
 using Meltalix.JobCenter;
-using MySql.Data.MySqlClient;
 using Stubs.SocketServer;
 using Xunit;
+using static Backend.Tests.TestSupport;
 
 namespace Backend.Tests
 {
@@ -17,37 +17,9 @@ namespace Backend.Tests
     {
         private const string MQUrl = "http://mns.healthchecker.test";
 
-        private static object Sql(string text, params object[] args)
-        {
-            using (var connection = new MySqlConnection(Common.GetDBWrite()))
-            using (var command = new MySqlCommand(text, connection))
-            {
-                for (int i = 0; i < args.Length; i++)
-                {
-                    command.Parameters.AddWithValue("@p" + i, args[i]);
-                }
-                connection.Open();
-                return command.ExecuteScalar();
-            }
-        }
-
         private static long Rows(string where, params object[] args)
         {
-            return Convert.ToInt64(Sql("SELECT COUNT(*) FROM HealthCheckLog WHERE " + where, args));
-        }
-
-        /// <summary>Polls (up to 5 s) until the condition holds.</summary>
-        private static bool Eventually(Func<bool> condition)
-        {
-            for (int i = 0; i < 100; i++)
-            {
-                if (condition())
-                {
-                    return true;
-                }
-                Thread.Sleep(50);
-            }
-            return false;
+            return Convert.ToInt64(Scalar("SELECT COUNT(*) FROM HealthCheckLog WHERE " + where, args));
         }
 
         /// <summary>Clears the health check tables and adds definitions (name, ServiceType, port, MQName, Frequency, MQDelayCheck).</summary>
@@ -57,7 +29,7 @@ namespace Backend.Tests
             var ids = new int[definitions.Length];
             for (int i = 0; i < definitions.Length; i++)
             {
-                ids[i] = Convert.ToInt32(Sql("INSERT INTO HealthCheckDefinition (Name, ServiceType, ServerAddress, ServerPort, MQUrl, MQName, Frequency, MQDelayCheck) " +
+                ids[i] = Convert.ToInt32(Scalar("INSERT INTO HealthCheckDefinition (Name, ServiceType, ServerAddress, ServerPort, MQUrl, MQName, Frequency, MQDelayCheck) " +
                     "VALUES (@p0, @p1, '127.0.0.1', @p2, @p3, @p4, @p5, @p6); SELECT LAST_INSERT_ID();",
                     definitions[i][0], definitions[i][1], definitions[i][2], MQUrl, definitions[i][3], definitions[i][4], definitions[i][5]));
             }
@@ -107,7 +79,7 @@ namespace Backend.Tests
             {
                 host.Execute();
                 Assert.True(Eventually(() => Rows("HealthCheckId = @p0", id) > 0));
-                Assert.Equal("hc-late;", Sql("SELECT Message FROM HealthCheckLog WHERE HealthCheckId = @p0 AND Status = 1 LIMIT 1", id));
+                Assert.Equal("hc-late;", Scalar("SELECT Message FROM HealthCheckLog WHERE HealthCheckId = @p0 AND Status = 1 LIMIT 1", id));
                 Assert.Equal(0, Rows("HealthCheckId = @p0 AND Status = 0", id));
 
                 Sql("UPDATE JobDefinition SET NextRun = NOW() + INTERVAL 1 HOUR");

@@ -11,8 +11,8 @@ using Meltalix.Core.Job;
 using Meltalix.Core.SocketModel;
 using Meltalix.JobCenter;
 using Meltalix.ServiceCenterClient;
-using MySql.Data.MySqlClient;
 using Xunit;
+using static Backend.Tests.TestSupport;
 
 namespace Backend.Tests
 {
@@ -32,23 +32,9 @@ namespace Backend.Tests
             return logs.GetEvents().Select(e => e.RenderedMessage).Where(m => m.StartsWith("SMS to ")).ToArray();
         }
 
-        private static DataTable Sql(string text, params object[] args)
-        {
-            using (var adapter = new MySqlDataAdapter(text, Common.GetDBWrite()))
-            {
-                for (int i = 0; i < args.Length; i++)
-                {
-                    adapter.SelectCommand.Parameters.AddWithValue("@p" + i, args[i]);
-                }
-                var table = new DataTable();
-                adapter.Fill(table);
-                return table;
-            }
-        }
-
         private static int Int(string text, params object[] args)
         {
-            return Convert.ToInt32(Sql(text, args).Rows[0][0]);
+            return Convert.ToInt32(Scalar(text, args));
         }
 
         private static void Clear()
@@ -88,15 +74,6 @@ namespace Backend.Tests
         {
             var definition = new JobDefinitionModel { Name = name, JobClass = "Jobs.Test", Trigger = trigger, TriggerDetail = detail, NextRun = nextRun, RunningInService = inService, Enabled = true, RetryTimes = 1, Param = "p-" + name };
             Assert.True(Call("InsertJobDefinition", definition).ParseData<bool>());
-        }
-
-        private static void WaitFor(Func<bool> condition)
-        {
-            for (int i = 0; i < 100 && !condition(); i++)
-            {
-                Thread.Sleep(50);
-            }
-            Assert.True(condition());
         }
 
         [Fact]
@@ -174,7 +151,7 @@ namespace Backend.Tests
             logs.Clear();
 
             new JobDispatcher().Execute();
-            WaitFor(() => Int("SELECT COUNT(*) FROM JobLog WHERE Notified = 1") == 2);
+            Assert.True(Eventually(() => Int("SELECT COUNT(*) FROM JobLog WHERE Notified = 1") == 2));
             var runs = Sql("SELECT l.*, d.Name FROM JobLog l JOIN JobDefinition d ON d.id = l.JobID ORDER BY l.id");
             Assert.Equal(3, runs.Rows.Count);
             Assert.Equal((int)JobStatusEnum.Retried, Convert.ToInt32(runs.Rows[0]["Status"]));
@@ -188,7 +165,7 @@ namespace Backend.Tests
             Sql("UPDATE JobLog SET Status = 5 WHERE id = @p0", retry["id"]);
             new JobDispatcher().Execute();
             new JobDispatcher().Execute();
-            WaitFor(() => Int("SELECT COUNT(*) FROM JobLog WHERE Notified = 1") == 3);
+            Assert.True(Eventually(() => Int("SELECT COUNT(*) FROM JobLog WHERE Notified = 1") == 3));
             new JobDispatcher().Execute();
             Thread.Sleep(300);
             Assert.Equal(3, Int("SELECT COUNT(*) FROM JobLog"));

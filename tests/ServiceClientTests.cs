@@ -1,4 +1,3 @@
-using System.Threading;
 using Meltalix.ConfigClient;
 using Meltalix.Core.SocketModel;
 using Meltalix.ServiceCenter.SocketClient;
@@ -39,13 +38,7 @@ namespace Backend.Tests
 
                 first.Stop();
                 ConfigClientTests.ChangeOnServer("SocketClient", "EchoRemote", Remote(second.Port));
-                bool renewed = false;
-                for (int i = 0; i < 50 && !renewed; i++)
-                {
-                    Thread.Sleep(100);
-                    renewed = remote.RequestSync(request).IsSuccess;
-                }
-                Assert.True(renewed);
+                Assert.True(TestSupport.Eventually(() => remote.RequestSync(request).IsSuccess));
                 Assert.Same(remote, ServiceClient.Instance["EchoRemote"]);
             }
             finally
