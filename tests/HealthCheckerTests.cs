@@ -111,7 +111,8 @@ namespace Backend.Tests
                 // Past MQDelayCheck (1 s) two ticks: the unchecked probe alerts once, the consumed one never.
                 Thread.Sleep(2200);
                 host.Execute();
-                Thread.Sleep(200);
+                // The alert is sent on a pool task, which the checkers' sleeping loops can delay.
+                Assert.True(Eventually(() => Rows("HealthCheckId = @p0 AND Notified = 1", ids[0]) > 0));
                 host.Execute();
                 Thread.Sleep(200);
                 Assert.Equal(1, Rows("HealthCheckId = @p0 AND Notified = 1", ids[0]));

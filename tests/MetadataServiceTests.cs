@@ -65,6 +65,7 @@ namespace Backend.Tests
             long b = svc.MetadataAdd(cat, 1, cat, "b" + s, "B", 1, false, null, null, null, null);
             long a1 = svc.MetadataAdd(cat, 2, a, "a1" + s, "A1", 1, true, null, null, null, null);
             long a2 = svc.MetadataAdd(cat, 2, a, "a2" + s, "A2", 2, false, null, null, null, null);
+            Settle(cat);
 
             // Ordered by level, then order, then id.
             var all = svc.GetListByCategoryID(cat, false);
@@ -109,6 +110,7 @@ namespace Backend.Tests
             long b = svc.MetadataAdd(cat, 1, cat, "b" + s, "B", 2, true, null, null, null, null);
             long a1 = svc.MetadataAdd(cat, 2, a, "a1" + s, "A1", 1, true, null, null, null, null);
             long a2 = svc.MetadataAdd(cat, 2, a, "a2" + s, "A2", 2, true, null, null, null, null);
+            Settle(cat);
 
             Assert.True(svc.MetadataEditByID(cat, a, "A'", "m2", "l2", "e2", "d2", false, 9));
             var e = svc.MetadataGetByID(cat, a, false);
