@@ -133,7 +133,10 @@ namespace Backend.Tests
             Assert.Equal(new[] { "jc-in-service" }, Queued());
             Assert.NotNull(NextRun("jc-off-service"));
 
-            // Out of the window again, the waiting one is queued.
+            // Out of the window again, the waiting one is queued. A config poll answered just before
+            // the restore can put the window back into the client's cache until the next poll.
+            Thread.Sleep(1000);
+            Assert.True(Eventually(() => ConfigClient.Instance.GetValue("Platform", "SystemMaintenanceTime") == saved));
             new JobDispatcher().Execute();
             Assert.Equal(new[] { "jc-in-service", "jc-off-service" }, Queued());
         }
