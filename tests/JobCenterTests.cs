@@ -2,9 +2,7 @@ using System;
 using System.Data;
 using System.Linq;
 using System.Threading;
-using log4net;
 using log4net.Appender;
-using log4net.Config;
 using Meltalix;
 using Meltalix.ConfigClient;
 using Meltalix.Core.Job;
@@ -18,14 +16,7 @@ namespace Backend.Tests
 {
     public class JobCenterTests
     {
-        private static readonly MemoryAppender logs = Capture();
-
-        private static MemoryAppender Capture()
-        {
-            var appender = new MemoryAppender();
-            BasicConfigurator.Configure(LogManager.GetRepository(typeof(JobDispatcher).Assembly), appender);
-            return appender;
-        }
+        private static readonly MemoryAppender logs = Logs;
 
         private static string[] Sms()
         {

@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text;
 using System.Threading;
 using Meltalix.Core.SocketModel;
 using Meltalix.ServiceCenter.SocketClient;
@@ -75,6 +78,23 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void BothLocalClientsLogAnUnknownMethodAndFaultRequestAsyncInsteadOfHanging()
+        {
+            var logs = TestSupport.Logs;
+            var settings = new SocketClientSettings { LocalClass = typeof(EchoService).AssemblyQualifiedName };
+            foreach (SocketClient client in new SocketClient[] { Client(), new Meltalix.ServiceCenterClient.LocalSocketClient(settings) })
+            {
+                string method = "Nope" + client.GetType().Namespace;
+                client.RequestSync(Request(method));
+                Assert.Contains(logs.GetEvents(), e => e.RenderedMessage.StartsWith("Method " + method + " is not applicable.") && e.RenderedMessage.EndsWith("from:local"));
+
+                client.RequestCompleted += (s, e) => throw new InvalidOperationException("subscriber failed");
+                var task = client.RequestAsync(Request("Echo", "x"));
+                Assert.Equal("subscriber failed", Assert.Throws<AggregateException>(() => task.Wait(5000)).InnerException.Message);
+            }
+        }
+
+        [Fact]
         public void RenewConfigWithoutLocalClassThrows()
         {
             Assert.Throws<Exception>(() => Client().RenewConfig(new SocketClientSettings()));
@@ -123,6 +143,53 @@ namespace Backend.Tests
 
             var unreachable = new SimpleSocketClient(new SocketClientSettings("127.0.0.1", FreePort())).Request(Echo("x"));
             Assert.Equal((int)SocketResponseStatusEnum.HostUnreachable, unreachable.Status);
+        }
+
+        private static byte[] Frame(string body, int announcedLength)
+        {
+            return BitConverter.GetBytes(announcedLength).Concat(Encoding.UTF8.GetBytes(body)).ToArray();
+        }
+
+        /// <summary>Serves connections one after another, answering the n-th request with replies[n]; counts the requests of each connection.</summary>
+        private static int RawServer(List<int> requestsPerConnection, params byte[][] replies)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            new Thread(() =>
+            {
+                for (int n = 0; n < replies.Length;)
+                {
+                    using (var socket = listener.AcceptSocket())
+                    {
+                        requestsPerConnection.Add(0);
+                        var prefix = new byte[4];
+                        while (n < replies.Length && socket.Receive(prefix) == 4)
+                        {
+                            socket.Receive(new byte[BitConverter.ToInt32(prefix, 0)]);
+                            requestsPerConnection[requestsPerConnection.Count - 1]++;
+                            socket.Send(replies[n++]);
+                        }
+                    }
+                }
+                listener.Stop();
+            }) { IsBackground = true }.Start();
+            return ((IPEndPoint)listener.LocalEndpoint).Port;
+        }
+
+        [Fact]
+        public void SimpleClientRetriesABadReplyOnANewConnectionAndReportsAReplyThatIsNotJson()
+        {
+            var logs = TestSupport.Logs;
+            var requests = new List<int>();
+            string ok = "{\"Status\":0}";
+            int port = RawServer(requests, Frame(ok, 1), Frame(ok, ok.Length), Frame("not json", 8));
+            var client = new SimpleSocketClient(new SocketClientSettings("127.0.0.1", port));
+
+            Assert.True(client.Request(Echo("retried")).IsSuccess);
+            Assert.Equal(1, requests.Max());
+
+            Assert.Equal((int)SocketResponseStatusEnum.InvalidResponse, client.Request(Echo("x")).Status);
+            Assert.Contains(logs.GetEvents(), e => e.RenderedMessage == "Server reponse is not valid, data:not json");
         }
 
         [Fact]

@@ -1,6 +1,9 @@
 using System;
 using System.Data;
 using System.Threading;
+using log4net;
+using log4net.Appender;
+using log4net.Config;
 using Meltalix.JobCenter;
 using MySql.Data.MySqlClient;
 
@@ -8,6 +11,16 @@ namespace Backend.Tests
 {
     internal static class TestSupport
     {
+        /// <summary>Every log event from the first read of this field on.</summary>
+        public static readonly MemoryAppender Logs = Capture();
+
+        private static MemoryAppender Capture()
+        {
+            var appender = new MemoryAppender();
+            BasicConfigurator.Configure(LogManager.GetRepository(typeof(JobDispatcher).Assembly), appender);
+            return appender;
+        }
+
         /// <summary>Runs SQL with values @p0, @p1, ... on the job center database; the first result set.</summary>
         public static DataTable Sql(string text, params object[] args)
         {

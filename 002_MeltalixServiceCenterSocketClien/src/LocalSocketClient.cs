@@ -27,10 +27,11 @@ namespace Meltalix.ServiceCenter.SocketClient
             {
                 throw new Exception("No local class provied for LocalSocketClient:" + socketClientSettings);
             }
-            localMethods = new Dictionary<string, MethodInfo>();
+            // Built aside and swapped in whole, so requests running meanwhile keep the old table.
+            var methods = new Dictionary<string, MethodInfo>();
             try
             {
-                var localType = Type.GetType(socketClientSettings.LocalClass);
+                var localType = Type.GetType(socketClientSettings.LocalClass, true);
 
                 // Walks from the configured type up its base types; the derived type is scanned
                 // first, so its method wins over a base method of the same name.
@@ -47,13 +48,13 @@ namespace Meltalix.ServiceCenter.SocketClient
                             // Methods are keyed by name only, so for overloads or a name repeated
                             // in a base type the first one registered is kept and later ones are
                             // skipped.
-                            if (localMethods.ContainsKey(method.Name))
+                            if (methods.ContainsKey(method.Name))
                             {
                                 log.WarnFormat("Type {1} Method {0} exist, ignore", method.Name, currentType);
                             }
                             else
                             {
-                                localMethods[method.Name] = method;
+                                methods[method.Name] = method;
                                 log.DebugFormat("Method {0} inited.", method.Name);
                             }
                         }
@@ -64,6 +65,7 @@ namespace Meltalix.ServiceCenter.SocketClient
                         }
                     }
                 }
+                localMethods = methods;
             }
             catch (Exception e)
             {
@@ -98,7 +100,7 @@ namespace Meltalix.ServiceCenter.SocketClient
             {
                 response = SocketResponse.MethodNotFoundResponse(request.Method);
                 response.TranID = request.TranID;
-                log.ErrorFormat("Method {0} is not applicable.  Request:{1} from:{2}", request.Method, request);
+                log.ErrorFormat("Method {0} is not applicable.  Request:{1} from:local", request.Method, request);
 
             }
 
@@ -125,7 +127,17 @@ namespace Meltalix.ServiceCenter.SocketClient
             TaskCompletionSource<SocketResponse> tcs = new TaskCompletionSource<SocketResponse>();
 
             Task<bool> task =
-                 Task.Factory.StartNew<bool>(() => tcs.TrySetResult(executeRequest(request)));
+                 Task.Factory.StartNew<bool>(() =>
+                 {
+                     try
+                     {
+                         return tcs.TrySetResult(executeRequest(request));
+                     }
+                     catch (Exception e)
+                     {
+                         return tcs.TrySetException(e);
+                     }
+                 });
             return tcs.Task;
         }
 
@@ -141,7 +153,7 @@ namespace Meltalix.ServiceCenter.SocketClient
 
         /// <summary>
         /// Replaces the settings and rebuilds the method table; a bad LocalClass throws here and
-        /// leaves the old table dropped.
+        /// leaves the old table in place.
         /// </summary>
         public void RenewConfig(SocketClientSettings setting)
         {

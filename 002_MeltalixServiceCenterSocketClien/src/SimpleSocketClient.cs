@@ -97,6 +97,12 @@ namespace Meltalix.ServiceCenter.SocketClient
                     dataLeftToReceive -= receivedByte;
                 }
 
+                // The peer closed the connection before the announced length arrived.
+                if (dataLeftToReceive > 0)
+                {
+                    throw new System.Net.Sockets.SocketException((int)SocketError.MessageSize);
+                }
+
                 return received.ToArray();
             }
         }
@@ -104,7 +110,7 @@ namespace Meltalix.ServiceCenter.SocketClient
         public SocketResponse Request(SocketRequest request)
         {
             SocketResponse response = null;
-            Socket sender;
+            Socket sender = null;
 
             // Create a TCP/IP socket.
             try
@@ -116,6 +122,10 @@ namespace Meltalix.ServiceCenter.SocketClient
             }
             catch (Exception)
             {
+                if (sender != null)
+                {
+                    sender.Close();
+                }
                 response = SocketResponse.HostUnreachableResponse();
                 return response;
             }
@@ -149,7 +159,9 @@ namespace Meltalix.ServiceCenter.SocketClient
                     catch (Exception)
                     {
                         // Any failure during send or receive uses up one of the maxRetry attempts,
-                        // 3 in total.
+                        // 3 in total; the socket is closed so the next attempt sends on a new
+                        // connection.
+                        sender.Close();
                         retryTimes++;
                     }
                 }
@@ -170,10 +182,9 @@ namespace Meltalix.ServiceCenter.SocketClient
                 }
                 catch (Exception convertException)
                 {
-                    log.ErrorFormat(convertException, "Server reponse is not valid, data:{1}", stringData);
+                    log.ErrorFormat(convertException, "Server reponse is not valid, data:{0}", stringData);
 
                     response = Meltalix.Core.SocketModel.SocketResponse.InvalidResponse();
-                    return response;
                 }
 
                 // Release the socket.

@@ -43,14 +43,14 @@ namespace Meltalix.ServiceCenterClient
                 throw new Exception("No local class provied for LocalSocketClient:" + socketClientSettings);
             }
             // A fresh dictionary is built on every reload, so handlers from a previous LocalClass
-            // do not linger.
-            localMethods = new Dictionary<string, MethodInfo>();
+            // do not linger; it is swapped in whole, so requests running meanwhile keep the old one.
+            var methods = new Dictionary<string, MethodInfo>();
             try
             {
-                var type = Type.GetType(socketClientSettings.LocalClass);
+                var type = Type.GetType(socketClientSettings.LocalClass, true);
                 // Walks up the inheritance chain so public static handlers declared on base
-                // classes are also registered; stops at object, so a type name that does not
-                // resolve fails here and is rethrown below.
+                // classes are also registered; stops at object. A type name that does not
+                // resolve throws above and is rethrown below.
                 while (type != typeof(object))
                 {
                     log.DebugFormat("Type {0} loaded with methods:", type);
@@ -64,13 +64,13 @@ namespace Meltalix.ServiceCenterClient
 
                             // A derived class is scanned before its bases, so on a name clash the
                             // most-derived handler wins and the base one is ignored.
-                            if (localMethods.ContainsKey(method.Name))
+                            if (methods.ContainsKey(method.Name))
                             {
                                 log.WarnFormat("Type {1} Method {0} exist, ignore", method.Name, type);
                             }
                             else
                             {
-                                localMethods[method.Name] = method;
+                                methods[method.Name] = method;
                                 log.DebugFormat("Method {0} inited.", method.Name);
                             }
                         }
@@ -81,6 +81,7 @@ namespace Meltalix.ServiceCenterClient
                     }
                     type = type.BaseType;
                 }
+                localMethods = methods;
             }
             catch (Exception ex)
             {
@@ -97,7 +98,7 @@ namespace Meltalix.ServiceCenterClient
             {
                 response = SocketResponse.MethodNotFoundResponse(request.Method);
                 response.TranID = request.TranID;
-                log.ErrorFormat("Method {0} is not applicable.  Request:{1} from:{2}", request.Method, request);
+                log.ErrorFormat("Method {0} is not applicable.  Request:{1} from:local", request.Method, request);
             }
             else
             {
@@ -142,11 +143,18 @@ namespace Meltalix.ServiceCenterClient
         public Task<Meltalix.Core.SocketModel.SocketResponse> RequestAsync(SocketRequest request)
         {
             // The returned task completes once the handler has run on a worker thread;
-            // RequestCompleted has already fired by then.
+            // RequestCompleted has already fired by then. A failure faults the task.
             var tcs = new TaskCompletionSource<SocketResponse>();
             System.Threading.Tasks.Task.Factory.StartNew(() =>
             {
-                return tcs.TrySetResult(this.executeRequest(request));
+                try
+                {
+                    return tcs.TrySetResult(this.executeRequest(request));
+                }
+                catch (Exception ex)
+                {
+                    return tcs.TrySetException(ex);
+                }
             });
             return tcs.Task;
         }

@@ -1,7 +1,7 @@
 using Meltalix.ConfigClient;
 using Meltalix.ServiceCenter.SocketClient;
 using Meltalix.ServiceCenter.SocketClient.Config;
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 
 namespace Meltalix.ServiceCenterClient
 {
@@ -15,7 +15,7 @@ namespace Meltalix.ServiceCenterClient
         /// </summary>
         private const string Config_Group = "SocketClient";
 
-        private Dictionary<string, SocketClient> clientDict;
+        private ConcurrentDictionary<string, SocketClient> clientDict;
 
         public static ServiceClient Instance { get { return defaultInstance; } }
         private static ServiceClient defaultInstance = new ServiceClient();
@@ -55,7 +55,7 @@ namespace Meltalix.ServiceCenterClient
 
         private ServiceClient()
         {
-            clientDict = new Dictionary<string, SocketClient>();
+            clientDict = new ConcurrentDictionary<string, SocketClient>();
             // Subscribes once for the process-wide instance, so reloads reach every client created
             // through the indexer.
             ConfigClient.ConfigClient.Instance.NotifyMe(Config_Group, ConfigUpdated);

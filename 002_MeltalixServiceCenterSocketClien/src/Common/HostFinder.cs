@@ -93,6 +93,10 @@ namespace Meltalix.ServiceCenter.SocketClient.Common
                 log.ErrorFormat("Cannot connect to host:{0} port:{1}", theHostEndPoint.Address, theHostEndPoint.Port);
                 success = false;
             }
+            finally
+            {
+                socketForTestingConnection.Close();
+            }
             return success;
         }
 
