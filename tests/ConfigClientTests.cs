@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Threading;
 using Meltalix.ConfigClient;
 using Meltalix.Core.SocketModel;
@@ -36,6 +37,16 @@ namespace Backend.Tests
             Assert.Equal(42, Client.GetValueInt(group, "Int"));
             Assert.Equal(42L, Client.GetValueLong(group, "Int"));
             Assert.Equal(2.5, Client.GetValueDouble(group, "Double"));
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(2.5, Client.GetValueDouble(group, "Double"));
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
             Assert.Equal("b", Client.Get<Dictionary<string, string>>(group, "Json")["a"]);
             Assert.Null(Client.GetValue(group, "Missing"));
             Assert.Equal(0, Client.GetValueInt(group, "Json"));

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Concurrent;
 using System.Linq;
 using System.Text;
 using System.Configuration;
@@ -24,9 +25,9 @@ namespace Meltalix.ConfigClient
         private readonly object _requestLock = new object();
 
         /// <summary>
-        /// A plain Dictionary that is read and written both by callers and by the polling task.
+        /// Read and written both by callers and by the polling task.
         /// </summary>
-        private Dictionary<string, ConfigEntity> _localCache;
+        private ConcurrentDictionary<string, ConfigEntity> _localCache;
         private SocketClient _socketClient;
         private Hashtable _groupNotifiers;
         private int _configCheckFrequency = 0;
@@ -57,7 +58,7 @@ namespace Meltalix.ConfigClient
 
         private ConfigClient()
         {
-            _localCache = new Dictionary<string, ConfigEntity>();
+            _localCache = new ConcurrentDictionary<string, ConfigEntity>();
             _groupNotifiers = new Hashtable();
             InitialSocketClient();
 
@@ -131,7 +132,8 @@ namespace Meltalix.ConfigClient
                                         // cache before subscribers hear of it.
                                         ConfigEntity c = GetConfig(group, key);
 
-                                        log.DebugFormat("Config changed:{0}", c.ToString());
+                                        // Null when the key was deleted on the server.
+                                        log.DebugFormat("Config changed:{0}", c);
 
                                         // Each group is notified once, even when several of its
                                         // keys changed.
@@ -452,12 +454,12 @@ namespace Meltalix.ConfigClient
 
 
         /// <summary>
-        /// Group and key are joined with "_", so group "a_b" with key "c" and group "a" with key
-        /// "b_c" both give "ConfigServer_a_b_c".
+        /// Group and key are joined with the "," of the check request, which neither may hold, so
+        /// group "a_b" with key "c" and group "a" with key "b_c" stay apart.
         /// </summary>
         private string GetCacheKey(string group, string key)
         {
-            return string.Format("{0}_{1}_{2}", Common.Server_ConfigServer, group, key);
+            return string.Format("{0}_{1}{2}{3}", Common.Server_ConfigServer, group, Common.StringSplit_Word, key);
         }
 
         private void UpdateLocalCache(ConfigEntity config)
@@ -472,7 +474,7 @@ namespace Meltalix.ConfigClient
         private void RemoveLocalCache(string group, string key)
         {
             string cacheKey = GetCacheKey(group, key);
-            _localCache.Remove(cacheKey);              
+            _localCache.TryRemove(cacheKey, out _);              
         }
 
         /// <summary>

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace Meltalix.ConfigClient
 {
@@ -37,9 +38,8 @@ namespace Meltalix.ConfigClient
         public double GetValueDouble()
         {
             double v = 0;
-            // Parsing uses the current culture, so "1.5" may fail and return 0 under a culture
-            // that writes decimals with a comma.
-            Double.TryParse(this.Value, out v);
+            // Values are written with a dot, whatever the culture of this machine.
+            Double.TryParse(this.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out v);
             return v;
         }
 
