@@ -108,6 +108,11 @@ namespace Backend.Tests
             Assert.Equal("m", CacheClientFactory.Instance.Create().Get<Item>(key).Name);
             Assert.True(cache.Set(key, "raw"));
             Assert.Equal("raw", cache.Get(key).ToString());
+
+            // Renew gives this client a fresh one and leaves the factory's shared client working.
+            cache.Renew();
+            Assert.True(cache.Set(key, "renewed"));
+            Assert.Equal("renewed", CacheClientFactory.Instance.Create().Get(key).ToString());
             Assert.True(cache.Remove(key));
             Assert.False(cache.Exists(key));
         }

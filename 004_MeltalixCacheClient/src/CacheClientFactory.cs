@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -13,7 +14,7 @@ namespace Meltalix.Cache.Client
         /// Cache of clients by configured client name; entries are written only under _lockObj and
         /// never removed, so a name keeps its first client for the life of the process.
         /// </summary>
-        private Dictionary<string, ICacheClient> _cachedInsances = new Dictionary<string, ICacheClient>();
+        private ConcurrentDictionary<string, ICacheClient> _cachedInsances = new ConcurrentDictionary<string, ICacheClient>();
 
         private readonly object _lockObj = new object();
         public const string CONFIG_GROUP_CacheClient = "CacheClient";
@@ -108,6 +109,10 @@ namespace Meltalix.Cache.Client
         private ICacheClient GetInstance(string client, bool newInstance = false)
         {
             ICacheClient cacheClient = null;
+            if (string.IsNullOrWhiteSpace(client))
+            {
+                client = getDefaultClient();
+            }
             if (!newInstance)
             {
                 // Unlocked first read, then a second read under the lock so two threads do not

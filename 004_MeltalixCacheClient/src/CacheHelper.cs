@@ -40,25 +40,28 @@ namespace Meltalix.Cache.Client
         /// <summary>
         /// Disposes the current client before creating the next, so calls on other threads can meet
         /// a disposed or null client in between; a dispose error is logged and replacement still
-        /// happens.
+        /// happens. Renewals run one at a time, so no new client is overwritten undisposed.
         /// </summary>
         public void Renew()
         {
-            if (_client != null)
+            lock (_object)
             {
-                try
+                if (_client != null)
                 {
-                    _client.Dispose();
-                    _client = null;
+                    try
+                    {
+                        _client.Dispose();
+                        _client = null;
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error("Dispose CacheClient error.", ex);
+                    }
                 }
-                catch (Exception ex)
-                {
-                    log.Error("Dispose CacheClient error.", ex);
-                }
+                _client = CacheClientFactory.Instance.Create(true);
+                // Only reassigns the singleton to itself; it does not create another helper.
+                defaultInstance = Instance;
             }
-            _client = CacheClientFactory.Instance.Create(true);
-            // Only reassigns the singleton to itself; it does not create another helper.
-            defaultInstance = Instance;
         }
 
 

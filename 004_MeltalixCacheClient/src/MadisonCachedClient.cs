@@ -18,30 +18,36 @@ namespace Meltalix.Cache.Client
             get { return _instance; }
         }
         private ICacheClient _client;
+        private readonly ICacheClient _sharedClient;
+        private readonly object _renewLock = new object();
         public MadisoncachedClient()
         {
             // Non-null the first time; Renew later swaps it for a fresh, uncached client.
-            _client = CacheClientFactory.Instance.Create();
+            _client = _sharedClient = CacheClientFactory.Instance.Create();
         }
 
         /// <summary>
         /// Builds the replacement before disposing the old one, so _client is never null here; the
-        /// first client disposed is the factory's shared one, which other holders of it still use.
+        /// factory's shared client is left open for the other holders of it. Renewals run one at a
+        /// time.
         /// </summary>
         public void Renew()
         {
-            var old = _client;
-            _client = CacheClientFactory.Instance.Create(true);
-            if (old != null)
+            lock (_renewLock)
             {
-                try
+                var old = _client;
+                _client = CacheClientFactory.Instance.Create(true);
+                if (old != null && old != _sharedClient)
                 {
-                    old.Dispose();
-                    old = null;
-                }
-                catch (Exception ex)
-                {
-                    log.Error("Dispose CacheClient error.", ex);
+                    try
+                    {
+                        old.Dispose();
+                        old = null;
+                    }
+                    catch (Exception ex)
+                    {
+                        log.Error("Dispose CacheClient error.", ex);
+                    }
                 }
             }
         }
