@@ -69,6 +69,22 @@ namespace Backend.Tests
         }
 
         [Fact]
+        public void ADefinitionThatCannotStartLeavesTheOthersRunning()
+        {
+            int[] ids = Define(new object[] { "hc-unknown-type", 9, 0, null, 200, 0 }, new object[] { "hc-job-after", 2, 0, null, 200, 0 });
+            var host = new HealthCheckerHost();
+            try
+            {
+                host.Execute();
+                Assert.True(Eventually(() => Rows("HealthCheckId = @p0", ids[1]) > 0));
+            }
+            finally
+            {
+                host.Stop();
+            }
+        }
+
+        [Fact]
         public void JobCheckNamesJobsNotProcessedInTimeElseLogsSuccess()
         {
             int id = Define(new object[] { "hc-job", 2, 0, null, 200, 0 })[0];

@@ -7,6 +7,7 @@ namespace Meltalix.HealthChecker
 
     using System;
     using System.Collections.Generic;
+    using System.Linq;
     using System.Threading.Tasks;
 
     /// <summary>
@@ -37,25 +38,34 @@ namespace Meltalix.HealthChecker
                 if (model.Enabled)
                 {
                     HealthChecker checker = null;
-                    if (checkers.ContainsKey(model.Id))
+                    // A checker that cannot start or be updated is logged and does not hold up the
+                    // others; one that did not start is tried again on the next tick.
+                    try
                     {
-                        checker = checkers[model.Id];
-                        // Reconfigures only when the stored Modified time is newer, so an
-                        // unchanged row does not rebuild clients every tick.
-                        if (checker.GetConfig().Modified < model.Modified)
+                        if (checkers.ContainsKey(model.Id))
                         {
-                            checker.UpdateConfig(model);
+                            checker = checkers[model.Id];
+                            // Reconfigures only when the stored Modified time is newer, so an
+                            // unchanged row does not rebuild clients every tick.
+                            if (checker.GetConfig().Modified < model.Modified)
+                            {
+                                checker.UpdateConfig(model);
+                            }
+                        }
+                        else
+                        {
+                            // Init must precede Start because the worker loop reads the model and
+                            // client set up by Init.
+                            checker = checkerFactory.Create(model.ServiceType);
+                            checker.Init(model);
+                            checker.Start();
+
+                            checkers[model.Id] = checker;
                         }
                     }
-                    else
+                    catch (Exception ex)
                     {
-                        // Init must precede Start because the worker loop reads the model and
-                        // client set up by Init.
-                        checker = checkerFactory.Create(model.ServiceType);
-                        checker.Init(model);
-                        checker.Start();
-
-                        checkers[model.Id] = checker;
+                        log.ErrorFormat(ex, "Health checker of {0} failed to start or update.", model.Name);
                     }
                 }
                 else
@@ -69,6 +79,13 @@ namespace Meltalix.HealthChecker
                         checkers.Remove(model.Id);
                     }
                 }
+            }
+
+            // A definition deleted since the last tick stops its checker too.
+            foreach (int id in checkers.Keys.Where(id => !definitionList.Any(d => d.Id == id)).ToList())
+            {
+                checkers[id].Stop();
+                checkers.Remove(id);
             }
 
             // Runs against the write database, so the call may change rows as well as read them.
