@@ -98,9 +98,9 @@ namespace Backend.Tests
         }
 
         [Fact]
-        public void MadisoncachedClientRunsTheSameOperationsOnTheSharedClient()
+        public void MemcachedClientRunsTheSameOperationsOnTheSharedClient()
         {
-            var cache = MadisoncachedClient.Instance;
+            var cache = MemcachedClient.Instance;
             string key = NewKey();
             Assert.True(cache.Add<Item>(key, new Item { Name = "m" }, 60));
             Assert.False(cache.Add(key, "again"));

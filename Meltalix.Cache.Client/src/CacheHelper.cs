@@ -5,7 +5,7 @@ using System.Threading.Tasks;
 namespace Meltalix.Cache.Client
 {
     /// <summary>
-    /// 对CacheClientFactory的封装，和原MadisonCache函数签名保持一致，降低改造成本
+    /// 对CacheClientFactory的封装，和原MemCache函数签名保持一致，降低改造成本
     /// </summary>
     public class CacheHelper
     {

@@ -7,20 +7,20 @@ namespace Meltalix.Cache.Client
     /// Same operations as CacheHelper, but its constructor uses the factory's shared cached client
     /// for the default name.
     /// </summary>
-    public class MadisoncachedClient
+    public class MemcachedClient
     {
-        private static readonly LogHelper log = LogHelper.GetLogger(typeof(MadisoncachedClient));
+        private static readonly LogHelper log = LogHelper.GetLogger(typeof(MemcachedClient));
 
-        private static MadisoncachedClient _instance = new MadisoncachedClient();
+        private static MemcachedClient _instance = new MemcachedClient();
 
-        public static MadisoncachedClient Instance
+        public static MemcachedClient Instance
         {
             get { return _instance; }
         }
         private ICacheClient _client;
         private readonly ICacheClient _sharedClient;
         private readonly object _renewLock = new object();
-        public MadisoncachedClient()
+        public MemcachedClient()
         {
             // Non-null the first time; Renew later swaps it for a fresh, uncached client.
             _client = _sharedClient = CacheClientFactory.Instance.Create();
