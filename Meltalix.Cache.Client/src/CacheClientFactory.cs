@@ -14,7 +14,7 @@ namespace Meltalix.Cache.Client
         /// Cache of clients by configured client name; entries are written only under _lockObj and
         /// never removed, so a name keeps its first client for the life of the process.
         /// </summary>
-        private ConcurrentDictionary<string, ICacheClient> _cachedInsances = new ConcurrentDictionary<string, ICacheClient>();
+        private ConcurrentDictionary<string, ICacheClient> _cachedInstances = new ConcurrentDictionary<string, ICacheClient>();
 
         private readonly object _lockObj = new object();
         public const string CONFIG_GROUP_CacheClient = "CacheClient";
@@ -35,7 +35,7 @@ namespace Meltalix.Cache.Client
         }
         public static CacheClientFactory Instance
         {
-            get { return instance; ; }
+            get { return instance; }
         }
         /// <summary>
         /// Handles updates to the "CacheClient" group; the body does nothing, so cached clients and
@@ -117,17 +117,17 @@ namespace Meltalix.Cache.Client
             {
                 // Unlocked first read, then a second read under the lock so two threads do not
                 // both create and store a client for the same name.
-                if (!TryGetInsance(client, out cacheClient))
+                if (!TryGetInstance(client, out cacheClient))
                 {
                     lock (_lockObj)
                     {
-                        if (!TryGetInsance(client, out cacheClient))
+                        if (!TryGetInstance(client, out cacheClient))
                         {
                             // The bound type must have a constructor taking one bool, which
                             // receives whether settings come from app settings; a null type from
                             // GetClientType makes CreateInstance throw.
                             cacheClient = (ICacheClient)Activator.CreateInstance(GetClientType(client), loadConfigFromAppSetting);
-                            _cachedInsances[client] = cacheClient;
+                            _cachedInstances[client] = cacheClient;
                         }
                     }
                 }
@@ -139,9 +139,9 @@ namespace Meltalix.Cache.Client
             return cacheClient;
         }
 
-        private bool TryGetInsance(string client, out ICacheClient cacheClient)
+        private bool TryGetInstance(string client, out ICacheClient cacheClient)
         {
-            return _cachedInsances.TryGetValue(client, out cacheClient);
+            return _cachedInstances.TryGetValue(client, out cacheClient);
         }
 
         /// <summary>

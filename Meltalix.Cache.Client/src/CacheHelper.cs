@@ -13,7 +13,7 @@ namespace Meltalix.Cache.Client
 
         private static CacheHelper defaultInstance = null;
 
-        private static object _object = new object();
+        private static object _lock = new object();
 
         public static CacheHelper Instance
         {
@@ -21,7 +21,7 @@ namespace Meltalix.Cache.Client
             {
                 if (defaultInstance == null)
                 {
-                    lock (_object)
+                    lock (_lock)
                     {
                         if (defaultInstance == null)
                             defaultInstance = new CacheHelper(CacheClientFactory.Instance.Create(true));
@@ -44,7 +44,7 @@ namespace Meltalix.Cache.Client
         /// </summary>
         public void Renew()
         {
-            lock (_object)
+            lock (_lock)
             {
                 if (_client != null)
                 {

@@ -21,7 +21,7 @@ namespace Meltalix.ConfigClient
         /// </summary>
         static LogHelper log = LogHelper.GetLogger(typeof(ConfigClient));
 
-        private static object _object = new object();
+        private static object _lock = new object();
         private readonly object _requestLock = new object();
 
         /// <summary>
@@ -43,7 +43,7 @@ namespace Meltalix.ConfigClient
                 // process.
                 if (_default == null)
                 {
-                    lock (_object)
+                    lock (_lock)
                     {
                         if (_default == null)
                         {

@@ -107,11 +107,11 @@ namespace Meltalix.JobCenter
             var response = SocketResponse.SuccessResponse();
             var data = request.ParseData<BasePage<JobServerModel>>();
             int totalCount;
-            var jobs = JobCenterManager.Select_AllJobServer_Page(data.Params, data.PageSize, data.PageIndex, out totalCount);
-            var rel = new BasePage<JobServerModel>();
-            rel.Data = jobs;
-            rel.TotalCount = totalCount;
-            response.SetData(rel);            
+            var servers = JobCenterManager.Select_AllJobServer_Page(data.Params, data.PageSize, data.PageIndex, out totalCount);
+            var page = new BasePage<JobServerModel>();
+            page.Data = servers;
+            page.TotalCount = totalCount;
+            response.SetData(page);            
             return response;
         }
         public static SocketResponse SelectJobLogByPage(SocketRequest request)
@@ -120,10 +120,10 @@ namespace Meltalix.JobCenter
             var data = request.ParseData<BasePage<JobModel>>();
             int totalCount;
             var jobs = JobCenterManager.Select_JobLog_Page(data.Params, data.PageSize, data.PageIndex, out totalCount);
-            var rel = new BasePage<JobModel>();
-            rel.Data = jobs;
-            rel.TotalCount = totalCount;
-            response.SetData(rel);
+            var page = new BasePage<JobModel>();
+            page.Data = jobs;
+            page.TotalCount = totalCount;
+            response.SetData(page);
             return response;
         }
         public static SocketResponse SelectJobDefinitionByPage(SocketRequest request)
@@ -132,10 +132,10 @@ namespace Meltalix.JobCenter
             var data = request.ParseData<BasePage<JobDefinitionModel>>();
             int totalCount;
             var jobs = JobCenterManager.Select_JobDefinition_Page(data.Params, data.PageSize, data.PageIndex, out totalCount);
-            var rel = new BasePage<JobDefinitionModel>();
-            rel.Data = jobs;
-            rel.TotalCount = totalCount;
-            response.SetData(rel);
+            var page = new BasePage<JobDefinitionModel>();
+            page.Data = jobs;
+            page.TotalCount = totalCount;
+            response.SetData(page);
             return response;
         }
         public static SocketResponse Insert_JobLog(SocketRequest request)
@@ -143,9 +143,9 @@ namespace Meltalix.JobCenter
             var response = SocketResponse.SuccessResponse();
             var data = request.ParseData<JobModel>();
            
-            // Returns the stored record so the caller gets any values the database filled in.
-            var jobDefinition = JobCenterManager.Insert_JobLog(data);
-            response.SetData(jobDefinition);
+            // The reply's data tells whether the log row was stored.
+            var result = JobCenterManager.Insert_JobLog(data);
+            response.SetData(result);
             return response;
         }
 
@@ -155,8 +155,8 @@ namespace Meltalix.JobCenter
             var response = SocketResponse.SuccessResponse();
             var data = request.ParseData<JobDefinitionModel>();
 
-            var jobDefinition = JobCenterManager.InsertJobDefinition(data); 
-            response.SetData(jobDefinition);
+            var result = JobCenterManager.InsertJobDefinition(data); 
+            response.SetData(result);
             return response;
         }
 
@@ -166,8 +166,8 @@ namespace Meltalix.JobCenter
             var data = request.ParseData<JobDefinitionModel>();
              
 
-            var jobDefinition = JobCenterManager.UpdateJobDefinition(data); 
-            response.SetData(jobDefinition);
+            var result = JobCenterManager.UpdateJobDefinition(data); 
+            response.SetData(result);
             return response;
         }
 

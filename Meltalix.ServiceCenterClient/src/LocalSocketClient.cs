@@ -124,7 +124,7 @@ namespace Meltalix.ServiceCenterClient
             OnRequestCompleted(args);
             return response;
         }
-        #region implement ISocketClient
+        #region implement SocketClient
         /// <summary>
         /// 发送请求.
         /// </summary>

@@ -47,11 +47,11 @@ namespace Meltalix.YeeOffice.Metadata
         /// <returns></returns>
         private static MeltalixMySqlConnection GetDBConn(IAppContext context, bool IsWrite = false)
         {
-            TenantDBInfo TenantDBInfo = GetDBModel(context);
+            TenantDBInfo tenantDBInfo = GetDBModel(context);
             // If the tenant has no mapping, the null-conditional leaves the connection string null
             // and the failure only surfaces when the data layer opens the connection, inside the
             // caller's try block.
-            var dbinfo = IsWrite ? TenantDBInfo?.WriteDBConn : TenantDBInfo?.ReadDBConn;
+            var dbinfo = IsWrite ? tenantDBInfo?.WriteDBConn : tenantDBInfo?.ReadDBConn;
             return new MeltalixMySqlConnection(dbinfo, DbTypeEnum.MySql);
         }
         #endregion 数据库

@@ -66,14 +66,13 @@ namespace Meltalix.ServiceCenter.SocketClient.Common
         {
             bool success = false;
 
-            IPEndPoint localEndPoint = theHostEndPoint;
             log.DebugFormat("Testing connection to server. host:{0} port:{1}", theHostEndPoint.Address, theHostEndPoint.Port);
             // Create the socket which will be used to test the connection.
-            Socket socketForTestingConnection = new Socket(localEndPoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
+            Socket socketForTestingConnection = new Socket(theHostEndPoint.AddressFamily, SocketType.Stream, ProtocolType.Tcp);
             try
             {
                 // Make the connection.
-                socketForTestingConnection.Connect(localEndPoint);
+                socketForTestingConnection.Connect(theHostEndPoint);
                 success = true;
                 log.DebugFormat("Testing connection to server success.");
                 try
@@ -113,7 +112,7 @@ namespace Meltalix.ServiceCenter.SocketClient.Common
                 IPHostEntry hostInfo = Dns.GetHostEntry(host);
                 IPAddress[] address = hostInfo.AddressList;
 
-                bool noIp4AddressFound = false;
+                bool ip4AddressFound = false;
                 AddressFamily addressFamily;
                 int i = -1;
                 for (int j = 0; j < address.Length; j++)
@@ -122,11 +121,11 @@ namespace Meltalix.ServiceCenter.SocketClient.Common
                     addressFamily = address[j].AddressFamily;
                     if (addressFamily == AddressFamily.InterNetwork)
                     {
-                        noIp4AddressFound = true;
+                        ip4AddressFound = true;
                         j = address.Length;
                     }
                 }
-                if (noIp4AddressFound)
+                if (ip4AddressFound)
                 {
                     hostEndPoint = new IPEndPoint(address[i], portOnHost);
                     return true;

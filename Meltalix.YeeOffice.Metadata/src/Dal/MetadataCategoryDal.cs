@@ -80,7 +80,7 @@ namespace Meltalix.YeeOffice.Metadata.Dal
                 new MySqlParameter("@_Status", status),
                 new MySqlParameter("@_modifiedby", modifiedby),
             };
-            rows = MeltalixMySqlHelper.ExecuteNonQuery(conn, CommandType.StoredProcedure, Proc.MetadataCategory.MetaDateCategory_EditStatus, parms);
+            rows = MeltalixMySqlHelper.ExecuteNonQuery(conn, CommandType.StoredProcedure, Proc.MetadataCategory.MetaDataCategory_EditStatus, parms);
             // Any positive row count counts as success, unlike the insert, which needs exactly
             // one.
             return rows > 0;
@@ -111,7 +111,7 @@ namespace Meltalix.YeeOffice.Metadata.Dal
                 new MySqlParameter("@_description",description),
                 new MySqlParameter("@_modifiedby",modifiedby)
             };
-            int rows = MeltalixMySqlHelper.ExecuteNonQuery(conn, CommandType.StoredProcedure, Proc.MetadataCategory.MetaDateCategory_EditByID, parms);
+            int rows = MeltalixMySqlHelper.ExecuteNonQuery(conn, CommandType.StoredProcedure, Proc.MetadataCategory.MetaDataCategory_EditByID, parms);
             return rows > 0;
         }
         /// <summary>

@@ -20,15 +20,12 @@ namespace Meltalix.YeeOffice.Metadata.Dal
         {
             public const string MetaDataCategory_Insert= "Flowcraft_MetaDataCategory_Insert";
             public const string MetaDataCategory_GetByID = "Flowcraft_MetaDataCategory_GetByID";
+            public const string MetaDataCategory_EditStatus = "Flowcraft_MetaDataCategory_EditStatus";
             /// <summary>
-            /// The constant's name says Date, but the procedure name it holds says Data.
+            /// Unlike the other entries, the procedure name says Date; changing the value would
+            /// call a different procedure.
             /// </summary>
-            public const string MetaDateCategory_EditStatus = "Flowcraft_MetaDataCategory_EditStatus";
-            /// <summary>
-            /// Unlike the other entries, both the constant and the procedure name it holds say
-            /// Date; changing the value would call a different procedure.
-            /// </summary>
-            public const string MetaDateCategory_EditByID = "Flowcraft_MetaDateCategory_EditByID";
+            public const string MetaDataCategory_EditByID = "Flowcraft_MetaDateCategory_EditByID";
         }      
     }
 }
