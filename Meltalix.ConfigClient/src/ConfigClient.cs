@@ -108,7 +108,7 @@ namespace Meltalix.ConfigClient
                     {
                         // A status of 0 means success; any other status is dropped without
                         // logging.
-                        if (e.Response.Status == 0)
+                        if (e.Response.Status == (int)SocketResponseStatusEnum.Success)
                         {
                             HashSet<string> updatedGroups = new HashSet<string>();
                             string data = e.Response.Data;
@@ -390,7 +390,7 @@ namespace Meltalix.ConfigClient
             SocketResponse response = _socketClient.RequestSync(request);
 
             // On failure an empty list is returned, never null.
-            if (response.Status == 0)
+            if (response.Status == (int)SocketResponseStatusEnum.Success)
             {
                 groups = response.ParseData<List<string>>();
             }
@@ -412,7 +412,7 @@ namespace Meltalix.ConfigClient
             //get result and return it
             SocketResponse response = _socketClient.RequestSync(request);
 
-            if (response.Status == 0)
+            if (response.Status == (int)SocketResponseStatusEnum.Success)
             {
                 configs = response.ParseData<List<string>>();
             }

@@ -1,6 +1,7 @@
 using Meltalix.YeeOffice.CommonDal.Dal;
 using Meltalix.YeeOffice.CommonDal.Entity.Core;
 using Meltalix.YeeOffice.CommonDal.Entity.Tenant;
+using Meltalix.YeeOffice.Constants.ConfigServer;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -76,7 +77,7 @@ namespace Meltalix.YeeOffice.Context
                 {
                     // Throws if the tenant has no database named MerchantBase, so CurrentUserInfo
                     // also fails for such tenants.
-                    _BaseDBConn = TenantDBList.First(item => item.DBName == "MerchantBase");
+                    _BaseDBConn = TenantDBList.First(item => item.DBName == SystemBaseVariable.MERCHANTBASE_CONN_NAME);
                 }
                 return _BaseDBConn;
             }

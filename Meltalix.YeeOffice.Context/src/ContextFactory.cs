@@ -1,6 +1,7 @@
 using Meltalix.ConfigClient;
 using Meltalix.Core.SecurityFormat;
 using Meltalix.YeeOffice.CommonDal.Entity.System;
+using Meltalix.YeeOffice.Constants.ConfigServer;
 using Meltalix.YeeOffice.UserBehavior;
 using System;
 
@@ -28,7 +29,7 @@ namespace Meltalix.YeeOffice.Context
             {
                 // Decrypt with the AuthCenter key from config, then parse the JSON into the secret
                 // model.
-                sm = SerializationService.DeserializeJsonTo<SecretModel>(AESHelper.AESDecrypt(secretStr, ConfigClient.ConfigClient.Instance.Get("AuthCenter", "DESKey").Value));
+                sm = SerializationService.DeserializeJsonTo<SecretModel>(AESHelper.AESDecrypt(secretStr, ConfigClient.ConfigClient.Instance.Get(AuthCenterConst.AC_GROUP_NAME, AuthCenterConst.AC_SECRET_DES_KEY).Value));
                 // Compared with local time, so Expired must be stored in local time too.
                 if (sm.Expired < DateTime.Now)
                 {

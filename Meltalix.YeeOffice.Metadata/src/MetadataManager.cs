@@ -3,6 +3,7 @@ using Meltalix.Core.DataAccess;
 using Meltalix.YeeOffice.CommonDal.Entity.Core;
 using Meltalix.YeeOffice.Context;
 using Meltalix.YeeOffice.Metadata.CacheConstants;
+using Meltalix.YeeOffice.Metadata.Constants;
 using Meltalix.YeeOffice.Metadata.Dal;
 using Meltalix.YeeOffice.Metadata.Entity;
 using System;
@@ -35,7 +36,7 @@ namespace Meltalix.YeeOffice.Metadata
         {
             // The tenant's database is located through the workflow app key from configuration, so
             // the metadata tables live wherever that app's mapping points for the current tenant.
-            var appKey = ConfigClient.ConfigClient.Instance.GetValue("Flowcraft", "WorkFlowAppKey");
+            var appKey = ConfigClient.ConfigClient.Instance.GetValue(ConfigConstants.ConfigGroup, ConfigConstants.Config_WorkFlowAppKey);
             return DefaultContext.GetTenantService(context).GetDbMappingByAppKey(appKey);
         }
 
@@ -71,7 +72,7 @@ namespace Meltalix.YeeOffice.Metadata
             List<MetadataCategoryModel> list = null;
             // One cache entry holds every category of the tenant; the single-item lookups below
             // all filter this list rather than querying by id.
-            string CategoryListKey = string.Format("metadatacategory_{0}", tenantID);
+            string CategoryListKey = string.Format(MetadataCategoryKey.MetaDataCategoryByIDKey, tenantID);
             try
             {
                 // Passing isCache = false drops the entry first, so the GetOrSet below is forced
@@ -377,7 +378,7 @@ namespace Meltalix.YeeOffice.Metadata
             List<MetadataModel> list = new List<MetadataModel>();
             // Items are cached per tenant and category, so a change to one category only needs
             // that category's key refreshed.
-            string MetaDataListKey = string.Format("MetaDataGetByTenantIDAndCategoryID_{0}_{1}", tenantID, categoryID);
+            string MetaDataListKey = string.Format(MetadataKey.GetListByTenantIDAndCategoryIDKey, tenantID, categoryID);
             try
             {
                 // Same forced reload as for categories: with isCache = false the entry is removed

@@ -56,7 +56,7 @@ namespace Meltalix.HealthChecker.Imps
                     // Synchronous call; an exception is logged and no log row is written for that
                     // pass.
                     SocketResponse response = client.RequestSync(request);
-                    int status = response.Status == 0 ? (int)LogStatusEnum.Success : (int)LogStatusEnum.Error;
+                    int status = response.Status == (int)SocketResponseStatusEnum.Success ? (int)LogStatusEnum.Success : (int)LogStatusEnum.Error;
                     manager.Add_HealthCheckLog(model.Id, status, null, response.Message);
                 }
                 catch (Exception ex)

@@ -113,7 +113,7 @@ namespace Meltalix.JobCenter.Dal
             // Returns the affected-row count reported by the procedure, not a count of jobs
             // scheduled. Callers should treat zero as "nothing changed" rather than as an error.
             int rs = MeltalixMySqlHelper.ExecuteNonQuery(MeltalixMySqlHelper.GetConnection(Common.GetDBWrite()),
-              CommandType.StoredProcedure, "JobDefinition_ScheduleForNextRun");
+              CommandType.StoredProcedure, Consts.Proc.JobDefinition_ScheduleForNextRun);
             return rs;
         }
 
@@ -128,7 +128,7 @@ namespace Meltalix.JobCenter.Dal
             // The direct (int) cast throws if the procedure returns null, DBNull or a non-Int32
             // value such as a long. AddJobRetry and Insert_JobLog use Convert.ToInt32 instead.
             int rs = (int)MeltalixMySqlHelper.ExecuteScalar(MeltalixMySqlHelper.GetConnection(Common.GetDBWrite()),
-              CommandType.StoredProcedure, "JobDefinition_UpdateForAddJobLog",
+              CommandType.StoredProcedure, Consts.Proc.JobDefinition_UpdateForAddJobLog,
               new MySqlParameter("@IsInService", isInService));
             return rs == 0;
         }
@@ -139,7 +139,7 @@ namespace Meltalix.JobCenter.Dal
             // though it returns rows, because claiming a run has to change its state in the same
             // call.
             DataSet ds = MeltalixMySqlHelper.GetDataSet(MeltalixMySqlHelper.GetConnection(Common.GetDBWrite()),
-              CommandType.StoredProcedure, "JobLog_Request",
+              CommandType.StoredProcedure, Consts.Proc.JobLog_Request,
               new MySqlParameter("@_server", server));
             // Only a result of exactly one row counts as a claimed job. An empty result, no table,
             // or more than one row all return null, and callers must treat null as "no work".
@@ -160,7 +160,7 @@ namespace Meltalix.JobCenter.Dal
             // The row count tells whether the log row was found and marked started. False means
             // the id matched no row the procedure was willing to update.
             int result = MeltalixMySqlHelper.ExecuteNonQuery(MeltalixMySqlHelper.GetConnection(Common.GetDBWrite()),
-              CommandType.StoredProcedure, "JobLog_Start",
+              CommandType.StoredProcedure, Consts.Proc.JobLog_Start,
               new MySqlParameter("@_id", id));
             return result > 0;
         }
@@ -177,7 +177,7 @@ namespace Meltalix.JobCenter.Dal
                new MySqlParameter("@_message",MySqlDbType.VarChar,1000){ Value=Message}
                                     };
             int result = MeltalixMySqlHelper.ExecuteNonQuery(MeltalixMySqlHelper.GetConnection(Common.GetDBWrite()),
-              CommandType.StoredProcedure, "JobLog_Complete",
+              CommandType.StoredProcedure, Consts.Proc.JobLog_Complete,
              param);
             return result > 0;
         }
@@ -194,7 +194,7 @@ namespace Meltalix.JobCenter.Dal
             // Returns the raw affected-row count, unlike CompleteJob, which reduces it to a bool.
             // A result of 0 means no row was updated for this id.
             return  MeltalixMySqlHelper.ExecuteNonQuery(MeltalixMySqlHelper.GetConnection(Common.GetDBWrite()),
-              CommandType.StoredProcedure, "JobLog_UpdateProgress",
+              CommandType.StoredProcedure, Consts.Proc.JobLog_UpdateProgress,
              param);
         }
         /// <summary>
@@ -208,7 +208,7 @@ namespace Meltalix.JobCenter.Dal
             // call are visible. The method assumes the procedure always returns at least one
             // result table, since Tables[0] is read without a count check.
             DataSet ds = MeltalixMySqlHelper.GetDataSet(MeltalixMySqlHelper.GetConnection(Common.GetDBWrite()),
-              CommandType.StoredProcedure, "JobLog_ProcessErrors");
+              CommandType.StoredProcedure, Consts.Proc.JobLog_ProcessErrors);
             foreach (DataRow dr in ds.Tables[0].Rows)
             {
                 List.Add(GetJobModel(dr));
@@ -244,7 +244,7 @@ namespace Meltalix.JobCenter.Dal
             // As with ScheduleForAddJobLog, a scalar of 0 means success. Convert.ToInt32 maps a
             // null result to 0, so a procedure that returns nothing also reads as success here.
             object ID_R = MeltalixMySqlHelper.ExecuteScalar(MeltalixMySqlHelper.GetConnection(Common.GetDBWrite()),
-              CommandType.StoredProcedure, "JobLog_AddJobRetry", _Params);
+              CommandType.StoredProcedure, Consts.Proc.JobLog_AddJobRetry, _Params);
             return (Convert.ToInt32(ID_R) == 0);
         }
 
@@ -258,7 +258,7 @@ namespace Meltalix.JobCenter.Dal
             // Marks the run as notified. False means no row changed, either because the id is
             // unknown or because nothing needed updating.
             int result = MeltalixMySqlHelper.ExecuteNonQuery(MeltalixMySqlHelper.GetConnection(Common.GetDBWrite()),
-              CommandType.StoredProcedure, "JobLog_Notified",
+              CommandType.StoredProcedure, Consts.Proc.JobLog_Notified,
               new MySqlParameter("@_id", MySqlDbType.UInt64, 20) { Value = ID });
             return result > 0;
         }
@@ -273,7 +273,7 @@ namespace Meltalix.JobCenter.Dal
             // True only when the procedure reports at least one affected row. Whether
             // re-registering a known server counts as a change depends on the procedure.
             return MeltalixMySqlHelper.ExecuteNonQuery(MeltalixMySqlHelper.GetConnection(Common.GetDBWrite()),
-                CommandType.StoredProcedure, "JobServer_Register", param) > 0;
+                CommandType.StoredProcedure, Consts.Proc.JobServer_Register, param) > 0;
         }
         public static int JobDefinition_UpdateNextRun(int id, int status, DateTime nextRun, DateTime modified)
         {
@@ -288,7 +288,7 @@ namespace Meltalix.JobCenter.Dal
             // Returns the affected-row count so the caller can detect a definition that was not
             // updated.
             return MeltalixMySqlHelper.ExecuteNonQuery(MeltalixMySqlHelper.GetConnection(Common.GetDBWrite()),
-                CommandType.StoredProcedure, "JobDefinition_UpdateNextRun", param);
+                CommandType.StoredProcedure, Consts.Proc.JobDefinition_UpdateNextRun, param);
         }
         public static bool JobServer_Update(string Server, int Frequency, int Status)
         {
@@ -302,7 +302,7 @@ namespace Meltalix.JobCenter.Dal
                                      };
 
             return MeltalixMySqlHelper.ExecuteNonQuery(MeltalixMySqlHelper.GetConnection(Common.GetDBWrite()),
-                CommandType.StoredProcedure, "JobServer_Update", param) > 0;
+                CommandType.StoredProcedure, Consts.Proc.JobServer_Update, param) > 0;
         }
 
         public static List<JobServerModel> Select_GetAvailableServers()
@@ -311,7 +311,7 @@ namespace Meltalix.JobCenter.Dal
             // The result table must carry the columns GetJobServerModel reads. The method assumes
             // a first table is always returned.
             DataSet ds = MeltalixMySqlHelper.GetDataSet(MeltalixMySqlHelper.GetConnection(Common.GetDBRead()),
-                CommandType.StoredProcedure, "Select_GetAvailableServers");
+                CommandType.StoredProcedure, Consts.P_Select_GetAvailableServers);
             foreach (DataRow dr in ds.Tables[0].Rows)
                 List.Add(GetJobServerModel(dr));
             return List;
@@ -325,7 +325,7 @@ namespace Meltalix.JobCenter.Dal
             // Returns the affected-row count. Despite the 1/0 description in the summary, this can
             // be greater than 1 when several servers are switched to inactive in one call.
             return MeltalixMySqlHelper.ExecuteNonQuery(MeltalixMySqlHelper.GetConnection(Common.GetDBWrite()),
-                CommandType.StoredProcedure, "JobServer_AutoInactive");
+                CommandType.StoredProcedure, Consts.Proc.JobServer_AutoInactive);
         }
 
         public static List<JobDefinitionModel> JobDefinition_SelectForSchedule()
@@ -334,7 +334,7 @@ namespace Meltalix.JobCenter.Dal
             // Definitions are read from the read connection, so a replica that lags behind can
             // return a definition's NextRun from before a recent JobDefinition_UpdateNextRun.
             DataSet ds = MeltalixMySqlHelper.GetDataSet(MeltalixMySqlHelper.GetConnection(Common.GetDBRead()),
-                CommandType.StoredProcedure, "JobDefinition_SelectForSchedule");
+                CommandType.StoredProcedure, Consts.Proc.JobDefinition_SelectForSchedule);
             foreach (DataRow dr in ds.Tables[0].Rows)
                 List.Add(GetJobDefinitionModel(dr));
             return List;
@@ -349,7 +349,7 @@ namespace Meltalix.JobCenter.Dal
         {
             List<JobDefinitionModel> List = new List<JobDefinitionModel>();
             DataSet ds = MeltalixMySqlHelper.GetDataSet(MeltalixMySqlHelper.GetConnection(Common.GetDBRead()),
-                CommandType.StoredProcedure, "JobDefinition_SelectNotProcessed");
+                CommandType.StoredProcedure, Consts.Proc.JobDefinition_SelectNotProcessed);
             foreach (DataRow dr in ds.Tables[0].Rows)
                 List.Add(GetJobDefinitionModel(dr));
             return List;
@@ -375,7 +375,7 @@ namespace Meltalix.JobCenter.Dal
                                                new MySqlParameter("@_pageSize",MySqlDbType.Int32,11){Value=pageSize}
                                            };
             List<JobServerModel> List = new List<JobServerModel>();
-            DataSet ds = MeltalixMySqlHelper.GetDataSet(MeltalixMySqlHelper.GetConnection(Common.GetDBRead()), CommandType.StoredProcedure, "P_Select_AllJobServer_Page", MySqlParams);
+            DataSet ds = MeltalixMySqlHelper.GetDataSet(MeltalixMySqlHelper.GetConnection(Common.GetDBRead()), CommandType.StoredProcedure, Consts.P_Select_AllJobServer_Page, MySqlParams);
             if (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
             {
                 foreach (DataRow dr in ds.Tables[0].Rows)
@@ -411,7 +411,7 @@ namespace Meltalix.JobCenter.Dal
                                                new MySqlParameter("@_pagesize",MySqlDbType.Int32,11){Value=pageSize}
                                            };
             List<JobModel> List = new List<JobModel>();
-            DataSet ds = MeltalixMySqlHelper.GetDataSet(MeltalixMySqlHelper.GetConnection(Common.GetDBRead()), CommandType.StoredProcedure, "P_Select_JobLog_Page", MySqlParams);
+            DataSet ds = MeltalixMySqlHelper.GetDataSet(MeltalixMySqlHelper.GetConnection(Common.GetDBRead()), CommandType.StoredProcedure, Consts.P_Select_JobLog_Page, MySqlParams);
             if (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
             {
                 foreach (DataRow dr in ds.Tables[0].Rows)
@@ -441,7 +441,7 @@ namespace Meltalix.JobCenter.Dal
                                                }
                                            };
             List<JobDefinitionModel> List = new List<JobDefinitionModel>();
-            DataSet ds = MeltalixMySqlHelper.GetDataSet(MeltalixMySqlHelper.GetConnection(Common.GetDBRead()), CommandType.StoredProcedure, "P_Select_JobDefinition_Page", MySqlParams);
+            DataSet ds = MeltalixMySqlHelper.GetDataSet(MeltalixMySqlHelper.GetConnection(Common.GetDBRead()), CommandType.StoredProcedure, Consts.P_Select_JobDefinition_Page, MySqlParams);
             if (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
             {
                 foreach (DataRow dr in ds.Tables[0].Rows)
@@ -468,7 +468,7 @@ namespace Meltalix.JobCenter.Dal
                     new MySqlParameter("@_JobID",MySqlDbType.Int32,11){Value=model.JobID},
                     new MySqlParameter("@_Server",MySqlDbType.VarChar,100){Value=model.Server}
                                    };
-            result = Convert.ToInt32(MeltalixMySqlHelper.ExecuteScalar(MeltalixMySqlHelper.GetConnection(Common.GetDBWrite()), CommandType.StoredProcedure, "P_Insert_JobLog", param));
+            result = Convert.ToInt32(MeltalixMySqlHelper.ExecuteScalar(MeltalixMySqlHelper.GetConnection(Common.GetDBWrite()), CommandType.StoredProcedure, Consts.P_Insert_JobLog, param));
             return result == 0;
         }
 
@@ -497,7 +497,7 @@ namespace Meltalix.JobCenter.Dal
                                         new MySqlParameter("@_param",MySqlDbType.VarChar,5000){Value=model.Param}
 
                                    };
-            result = MeltalixMySqlHelper.ExecuteNonQuery(MeltalixMySqlHelper.GetConnection(Common.GetDBWrite()), CommandType.StoredProcedure, "P_insert_Jobdefinition", param);
+            result = MeltalixMySqlHelper.ExecuteNonQuery(MeltalixMySqlHelper.GetConnection(Common.GetDBWrite()), CommandType.StoredProcedure, Consts.P_insert_Jobdefinition, param);
             return result > 0;
         }
 
@@ -522,7 +522,7 @@ namespace Meltalix.JobCenter.Dal
                                         new MySqlParameter("@_Enabled",MySqlDbType.Bit){Value=model.Enabled},
                                         new MySqlParameter("@_ModifiedBy",MySqlDbType.VarChar,100){Value=model.ModifiedBy}
                                    };
-            result = MeltalixMySqlHelper.ExecuteNonQuery(MeltalixMySqlHelper.GetConnection(Common.GetDBWrite()), CommandType.StoredProcedure, "P_update_Jobdefinition", param);
+            result = MeltalixMySqlHelper.ExecuteNonQuery(MeltalixMySqlHelper.GetConnection(Common.GetDBWrite()), CommandType.StoredProcedure, Consts.P_update_Jobdefinition, param);
             return result > 0;
         }
 
@@ -533,7 +533,7 @@ namespace Meltalix.JobCenter.Dal
             MySqlParameter[] param ={
                                         new MySqlParameter("@_ID",MySqlDbType.Int32){Value=id}
                                     };
-            DataSet ds = MeltalixMySqlHelper.GetDataSet(MeltalixMySqlHelper.GetConnection(Common.GetDBRead()), CommandType.StoredProcedure, "p_select_JobDefinition_ByPrimaryKey", param);
+            DataSet ds = MeltalixMySqlHelper.GetDataSet(MeltalixMySqlHelper.GetConnection(Common.GetDBRead()), CommandType.StoredProcedure, Consts.p_select_JobDefinition_ByPrimaryKey, param);
             // Returns the first row when more than one comes back, and null when none do. A
             // missing first table is also handled and gives null.
             if (ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
