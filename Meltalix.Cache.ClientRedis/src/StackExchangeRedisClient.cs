@@ -115,7 +115,7 @@ namespace Meltalix.Cache.ClientRedis
 
         public object Get(string key)
         {
-            var lvalue = (RedisValue)Client.StringGet(key);
+            var lvalue = Client.StringGet(key);
             // A missing key comes back as null here, so callers cannot tell a missing key from a
             // stored null.
             if (lvalue.HasValue && !lvalue.IsNull)

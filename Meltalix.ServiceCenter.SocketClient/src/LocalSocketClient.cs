@@ -118,26 +118,24 @@ namespace Meltalix.ServiceCenter.SocketClient
         public void Request(SocketRequest request)
         {
             // Fire-and-forget: the result reaches callers only through RequestCompleted.
-            Task<SocketResponse> task =
-                 Task.Factory.StartNew<SocketResponse>(() => executeRequest(request));
+            Task.Factory.StartNew<SocketResponse>(() => executeRequest(request));
         }
 
         public Task<SocketResponse> RequestAsync(SocketRequest request)
         {
             TaskCompletionSource<SocketResponse> tcs = new TaskCompletionSource<SocketResponse>();
 
-            Task<bool> task =
-                 Task.Factory.StartNew<bool>(() =>
-                 {
-                     try
-                     {
-                         return tcs.TrySetResult(executeRequest(request));
-                     }
-                     catch (Exception e)
-                     {
-                         return tcs.TrySetException(e);
-                     }
-                 });
+            Task.Factory.StartNew<bool>(() =>
+            {
+                try
+                {
+                    return tcs.TrySetResult(executeRequest(request));
+                }
+                catch (Exception e)
+                {
+                    return tcs.TrySetException(e);
+                }
+            });
             return tcs.Task;
         }
 

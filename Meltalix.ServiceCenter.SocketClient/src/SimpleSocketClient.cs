@@ -136,7 +136,6 @@ namespace Meltalix.ServiceCenter.SocketClient
                 int retryTimes = 0;
 
                 byte[] receiveBuffer = null;
-                int totalBytesSent = 0;
                 // The frame is built once and resent unchanged on each attempt.
                 byte[] sendBuffer = prepareMsg(request);
 
@@ -152,7 +151,7 @@ namespace Meltalix.ServiceCenter.SocketClient
                             sender.Connect(hostEndPoint);
                         }
 
-                        totalBytesSent = sender.Send(sendBuffer);
+                        sender.Send(sendBuffer);
                         receiveBuffer = ProcessReceive(sender);
                         requestCompleted = true;
                     }

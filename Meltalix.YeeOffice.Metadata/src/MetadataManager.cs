@@ -473,8 +473,7 @@ namespace Meltalix.YeeOffice.Metadata
                 List<MetadataModel> list = GetListByCategoryID(context, tenantID, categoryID, iscache);
                 // First match wins if a code appears more than once in the category; the
                 // comparison is case-sensitive.
-                MetadataModel model = list.Where(o => o.TenantID == tenantID && o.CategoryID == categoryID && o.Code == code).FirstOrDefault();
-                metadata = model;
+                metadata = list.Where(o => o.TenantID == tenantID && o.CategoryID == categoryID && o.Code == code).FirstOrDefault();
             }
             catch (Exception ex)
             {
@@ -577,8 +576,7 @@ namespace Meltalix.YeeOffice.Metadata
                 List<MetadataModel> list = GetListByCategoryID(context, tenantID, categoryID, iscache);
                 // Only the id is matched; tenant and category are covered by the cache key, so an
                 // id from another category is not found.
-                MetadataModel model = list.Where(o => o.ID == id).FirstOrDefault();
-                metadata = model;
+                metadata = list.Where(o => o.ID == id).FirstOrDefault();
             }
             catch (Exception ex)
             {
@@ -668,8 +666,7 @@ namespace Meltalix.YeeOffice.Metadata
                 model.Description = description;
                 model.CreatedBy = createdby;
                 model.ModifiedBy = createdby;
-                bool i = MetadataDal.MetadataAdd(GetDBConn(context, true), model);
-                if (i)
+                if (MetadataDal.MetadataAdd(GetDBConn(context, true), model))
                 {
                     // Refreshes only this category's item list; the category list is not touched.
                     UpdateCacheByCategoryID(context, tenantID, categoryID);

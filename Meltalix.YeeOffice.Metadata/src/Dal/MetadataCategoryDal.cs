@@ -121,9 +121,7 @@ namespace Meltalix.YeeOffice.Metadata.Dal
         /// <returns></returns>
         private static MetadataCategoryModel DBDataToModel(DataRow row)
         {
-            MetadataCategoryModel model = new MetadataCategoryModel();
-            // The first instance is replaced at once; only this one is returned.
-            model = new MetadataCategoryModel()
+            MetadataCategoryModel model = new MetadataCategoryModel()
             {
                 TenantID = GetLong(row, "TenantID"),
                 CategoryID = GetLong(row, "CategoryID"),

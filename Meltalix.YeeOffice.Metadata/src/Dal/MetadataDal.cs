@@ -212,9 +212,7 @@ namespace Meltalix.YeeOffice.Metadata.Dal
         /// <returns></returns>
         private static MetadataModel DBDataToModel(DataRow row)
         {
-            MetadataModel model = new MetadataModel();
-            // The first instance is replaced at once; only this one is returned.
-            model = new MetadataModel()
+            MetadataModel model = new MetadataModel()
             {
                 ParentId = GetLong(row, "ParentId"),
                 TenantID = GetLong(row, "TenantID"),
