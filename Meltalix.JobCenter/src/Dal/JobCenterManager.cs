@@ -243,9 +243,9 @@ namespace Meltalix.JobCenter.Dal
                                     };
             // As with ScheduleForAddJobLog, a scalar of 0 means success. Convert.ToInt32 maps a
             // null result to 0, so a procedure that returns nothing also reads as success here.
-            object ID_R = MeltalixMySqlHelper.ExecuteScalar(MeltalixMySqlHelper.GetConnection(Common.GetDBWrite()),
+            object result = MeltalixMySqlHelper.ExecuteScalar(MeltalixMySqlHelper.GetConnection(Common.GetDBWrite()),
               CommandType.StoredProcedure, Consts.Proc.JobLog_AddJobRetry, _Params);
-            return (Convert.ToInt32(ID_R) == 0);
+            return (Convert.ToInt32(result) == 0);
         }
 
         /// <summary>
